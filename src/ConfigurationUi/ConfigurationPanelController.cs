@@ -1,0 +1,5 @@
+using System;
+namespace TeleportEverything.ConfigurationUi;
+internal sealed partial class ConfigurationPanel : IDisposable
+{
+}
