@@ -45,6 +45,7 @@ namespace TeleportEverything
         private ConfigEntry<KeyboardShortcut> _openUi;
         private ConfigEntry<float> _uiScale;
         private ConfigEntry<bool> _showWelcome;
+        private ConfigEntry<bool> _compactLayout;
         private ConfigurationPanel _panel;
         private bool _inputPatched;
         private bool _uiDisabled;
@@ -81,6 +82,8 @@ namespace TeleportEverything
                     new AcceptableValueRange<float>(0.7f, 1.1f)));
             _showWelcome = Config.Bind("UI", "Show Welcome Message", true,
                 "Shows the welcome message once per world session. Opening settings with the configured hotkey from the welcome also disables future welcome messages. This setting applies to this client only.");
+            _compactLayout = Config.Bind("UI", "Compact Layout", false,
+                "Uses compact rows in the configuration panel. Chosen in the panel's Config dialog. This setting applies to this client only.");
             PortalTargetDetectionRadius = Config.Bind("Portal", "Portal Activation Distance", 5f,
                 new ConfigDescription("Sets how far from the portal you can be to activate its target-found signal. Default: 5 m. Range: 0 to 10 m. Applies on this client only.",
                     new AcceptableValueRange<float>(0f, 10f)));
@@ -224,7 +227,10 @@ namespace TeleportEverything
             {
                 _panel = new ConfigurationPanel(
                     _uiScale,
+                    _compactLayout,
                     message => Logger.LogWarning(message),
+                    message => Logger.LogInfo(message),
+                    () => false,
                     () => ShortcutHoverText.Format(_openUi.Value, text => Localization.instance == null ? text : Localization.instance.Localize(text)),
                     () =>
                     {

@@ -40,7 +40,7 @@ namespace TeleportEverything.ConfigurationUi
             }
             // With every reference cleared, later Draw and redraw calls return at their null
             // checks instead of touching destroyed objects.
-            _canvas = null; _window = _body = _content = null; _modal = _cancelModal = null; _focusModal = false; _status = null; _windowGroup = _bodyGroup = null; _saveModuleButton = _saveAllButton = null; _saveAllLabel = null; _tabLabels.Clear(); _layoutFrame = -1; _redraw = _contentRedraw = false;
+            _canvas = null; _window = _body = _content = null; _modal = null; _cancelModal = null; _focusModal = false; _status = null; _windowGroup = _bodyGroup = null; _saveModuleButton = _saveAllButton = null; _saveAllLabel = null; _tabLabels.Clear(); _layoutFrame = -1; _redraw = _contentRedraw = false;
             try { _theme?.Dispose(); } catch { }
             // Restores the lock and visibility captured when the panel took the cursor. The flag
             // is cleared so a second Abort cannot reapply stale state.

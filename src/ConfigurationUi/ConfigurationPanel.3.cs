@@ -31,7 +31,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
         Place(block.rectTransform, 16f, y + 4, 1056f, rows * RowStep - 8);
         _rows += rows;
     }
-    private void WarningRow(string text, bool conflict)
+    private void WarningRow(string text, bool conflict = true)
     {
         var message = FlowLabelRow(text);
         message.color = conflict ? new Color(1f, 0.48f, 0.40f) : new Color(1f, 0.78f, 0.25f);

@@ -3,7 +3,6 @@ using System.Linq;
 using BepInEx;
 using UnityEngine;
 using UnityEngine.UI;
-using Branomex.Shared.Packages;
 using Branomex.Shared.ConfigurationUi;
 
 namespace TeleportEverything.ConfigurationUi

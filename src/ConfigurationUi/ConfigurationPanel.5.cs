@@ -277,7 +277,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
             // operation for the branches below.
             UiConfigRequest attempt = Clone(request);
             if (d.Poll) attempt.Operation = "Poll";
-            byte[] responseBytes = d.Module.Exchange(ModuleConfigProtocolV1.WriteRequest(attempt));
+            string responseBytes = d.Module.Exchange(ModuleConfigProtocolV1.WriteRequest(attempt));
             UiConfigResponse response = ModuleConfigProtocolV1.ReadResponse(responseBytes);
             // A response for another request is treated as a failure through the catch below.
             if (response.RequestId != request.RequestId) throw new InvalidOperationException();
@@ -293,7 +293,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
                     d.ExternalView = null;
                     // A failed reopen or compare read still produces an owner result, with no
                     // owner candidate and without keeping the dirty draft.
-                    d.OwnerRead = DraftRefreshState.Apply(d.Loaded, d.Dirty, preserveDirty: false, d.Baseline, d.Candidate, d.Revision, null, "", CandidateEquals);
+                    d.OwnerRead = DraftRefreshState.Apply(d.Loaded, d.Dirty, succeeded: false, d.Baseline, d.Candidate, d.Revision, null, "", CandidateEquals);
                 }
             }
             else if (requestedOperation == "Defaults") { d.Candidate = ModuleConfigProtocolV1.DeserializePayload<ModuleConfigurationCandidate>(response.Payload); _message = "Defaults staged. Save to apply."; }
@@ -304,12 +304,12 @@ internal sealed partial class ConfigurationPanel : IDisposable
                 if (d.CompareRead) { d.Compared = view; d.ComparedRevision = response.Revision; }
                 else if (d.ExternalCompareRead)
                 {
-                    var owner = DraftRefreshState.Apply(d.Loaded, d.Dirty, preserveDirty: true, d.Baseline, d.Candidate, d.Revision, view.Candidate, response.Revision, CandidateEquals);
+                    var owner = DraftRefreshState.Apply(d.Loaded, d.Dirty, succeeded: true, d.Baseline, d.Candidate, d.Revision, view.Candidate, response.Revision, CandidateEquals);
                     if (owner.Decision == DraftOwnerReadDecision.ExternalChange) { d.OwnerRead = owner; d.ExternalView = view; d.View = view; }
                     else
                     {
                         d.OwnerRead = null; d.ExternalView = null; d.View = view;
-                        if (owner.Decision == DraftOwnerReadDecision.ReplaceDraft)
+                        if (owner.Decision == DraftOwnerReadDecision.Adopt)
                         {
                             d.Baseline = Clone(owner.Baseline!); d.Candidate = Clone(owner.Candidate!); d.Revision = owner.Revision;
                         }
@@ -318,7 +318,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
                 }
                 else if (d.ReopenRead)
                 {
-                    var reopened = DraftRefreshState.Apply(d.Loaded, d.Dirty, preserveDirty: true, d.Baseline, d.Candidate, d.Revision, view.Candidate, response.Revision, CandidateEquals);
+                    var reopened = DraftRefreshState.Apply(d.Loaded, d.Dirty, succeeded: true, d.Baseline, d.Candidate, d.Revision, view.Candidate, response.Revision, CandidateEquals);
                     d.OwnerRead = reopened.Decision == DraftOwnerReadDecision.ExternalChange ? reopened : null;
                     if (reopened.Decision != DraftOwnerReadDecision.ExternalChange) d.ExternalView = null;
                     if (reopened.Decision != DraftOwnerReadDecision.ExternalChange)
@@ -364,7 +364,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
             if (d.ReopenRead || d.ExternalCompareRead)
             {
                 d.ExternalView = null;
-                d.OwnerRead = DraftRefreshState.Apply(d.Loaded, d.Dirty, preserveDirty: false, d.Baseline, d.Candidate, d.Revision, null, "", CandidateEquals);
+                d.OwnerRead = DraftRefreshState.Apply(d.Loaded, d.Dirty, succeeded: false, d.Baseline, d.Candidate, d.Revision, null, "", CandidateEquals);
             }
         }
         // This must be read before the flags are cleared on the next line.

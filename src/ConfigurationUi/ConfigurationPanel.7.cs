@@ -5,8 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Branomex.Shared.Audio;
-using UiText = TeleportEverything.ConfigurationUi.UiLocalizationApplication;
 using Branomex.Shared.ConfigurationUi;
 
 namespace TeleportEverything.ConfigurationUi

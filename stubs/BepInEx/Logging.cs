@@ -1,0 +1,43 @@
+// Stand-in for the mod loader's logging (BepInEx.Logging); writes to the console, not the real loader.
+using System;
+
+namespace BepInEx.Logging
+{
+    public enum LogLevel
+    {
+        None = 0,
+        Fatal = 1,
+        Error = 2,
+        Warning = 4,
+        Message = 8,
+        Info = 16,
+        Debug = 32
+    }
+
+    public class ManualLogSource
+    {
+        /// <summary>Raised for every line logged by any source: level, source name, message.</summary>
+        public static event Action<string, string, string> Logged;
+
+        public ManualLogSource(string sourceName)
+        {
+            SourceName = sourceName;
+        }
+
+        public string SourceName { get; }
+
+        public void Log(LogLevel level, object data)
+        {
+            string message = data?.ToString() ?? "";
+            System.Console.Out.WriteLine($"[{level}:{SourceName}] {message}");
+            Logged?.Invoke(level.ToString(), SourceName, message);
+        }
+
+        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
+        public void LogError(object data) => Log(LogLevel.Error, data);
+        public void LogWarning(object data) => Log(LogLevel.Warning, data);
+        public void LogMessage(object data) => Log(LogLevel.Message, data);
+        public void LogInfo(object data) => Log(LogLevel.Info, data);
+        public void LogDebug(object data) => Log(LogLevel.Debug, data);
+    }
+}

@@ -1,0 +1,68 @@
+// Stand-in for the game's input, cursor and camera (Valheim: ZInput, ZCursor, GameCamera); not the real game.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public static class ZInput
+{
+    /// <summary>Keys of the game's named buttons.</summary>
+    public static readonly Dictionary<string, KeyCode> ButtonKeys = new Dictionary<string, KeyCode>
+    {
+        ["Jump"] = KeyCode.Space,
+        ["Inventory"] = KeyCode.Tab,
+        ["Map"] = KeyCode.M,
+        ["Use"] = KeyCode.E
+    };
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static float GetMouseScrollWheel() => Input.mouseScrollDelta.y;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool GetButtonDown(string name) =>
+        ButtonKeys.TryGetValue(name, out KeyCode key) && Input.GetKeyDown(key);
+}
+
+/// <summary>The mouse cursor's lock state and visibility.</summary>
+public static class ZCursor
+{
+    public static CursorLockMode LockState { get; set; } = CursorLockMode.None;
+    public static bool IsVisible { get; private set; } = true;
+
+    public static void Show() => IsVisible = true;
+    public static void Hide() => IsVisible = false;
+}
+
+/// <summary>The player camera: captures the mouse while playing and zooms with the scroll wheel.</summary>
+public class GameCamera : MonoBehaviour
+{
+    public static GameCamera instance;
+    public float m_distance = 4f;
+    public float m_minDistance = 1f;
+    public float m_maxDistance = 8f;
+    public float m_zoomSens = 1f;
+
+    private void Awake() => instance = this;
+
+    private void LateUpdate()
+    {
+        UpdateMouseCapture();
+        if (Player.m_localPlayer == null || GameGui.AnyOpen()) return;
+        float distance = m_distance - ZInput.GetMouseScrollWheel() * m_zoomSens;
+        m_distance = System.Math.Clamp(distance, m_minDistance, m_maxDistance);
+    }
+
+    /// <summary>Locks and hides the cursor while playing; frees it while no player exists or a game window is open.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void UpdateMouseCapture()
+    {
+        bool free = Player.m_localPlayer == null || GameGui.AnyOpen();
+        ZCursor.LockState = free ? CursorLockMode.None : CursorLockMode.Locked;
+        if (free) ZCursor.Show();
+        else ZCursor.Hide();
+    }
+
+    private void OnDestroy()
+    {
+        if (instance == this) instance = null;
+    }
+}

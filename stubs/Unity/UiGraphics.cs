@@ -1,0 +1,121 @@
+// Stand-in for the Unity UI module's graphics, masks, scaler and raycaster (UnityEngine.UI); not the real engine.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        private static Material _defaultGraphicMaterial;
+        private Material _material;
+
+        /// <summary>The tint a colour transition last faded to; the renderer's colour, kept apart from color.</summary>
+        internal Color CanvasTint = Color.white;
+
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (_defaultGraphicMaterial == null)
+                {
+                    _defaultGraphicMaterial = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
+                }
+                return _defaultGraphicMaterial;
+            }
+        }
+
+        public virtual Color color { get; set; } = Color.white;
+
+        public virtual bool raycastTarget { get; set; } = true;
+
+        /// <summary>An unset material reads as the default UI material.</summary>
+        public virtual Material material
+        {
+            get => _material != null ? _material : defaultGraphicMaterial;
+            set => _material = value;
+        }
+
+        public RectTransform rectTransform => transform as RectTransform;
+
+        /// <summary>No frames are drawn between now and the end of a fade, so the target tint applies at once.</summary>
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+        {
+            CanvasTint = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, CanvasTint.a);
+        }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Image : MaskableGraphic
+    {
+        private Sprite _overrideSprite;
+
+        public enum Type
+        {
+            Simple,
+            Sliced,
+            Tiled,
+            Filled
+        }
+
+        public Sprite sprite { get; set; }
+
+        /// <summary>Reads as the sprite shown: the override when set, else the sprite.</summary>
+        public Sprite overrideSprite
+        {
+            get => _overrideSprite != null ? _overrideSprite : sprite;
+            set => _overrideSprite = value;
+        }
+
+        public Type type { get; set; } = Type.Simple;
+
+        public bool preserveAspect { get; set; }
+    }
+
+    public class Shadow : UIBehaviour
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+
+        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+    }
+
+    public class Outline : Shadow
+    {
+    }
+
+    public class RectMask2D : UIBehaviour
+    {
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode
+        {
+            ConstantPixelSize,
+            ScaleWithScreenSize,
+            ConstantPhysicalSize
+        }
+
+        public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
+
+        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
+
+        public float matchWidthOrHeight { get; set; }
+    }
+
+    public class GraphicRaycaster : UIBehaviour
+    {
+    }
+
+    public static class LayoutRebuilder
+    {
+        /// <summary>
+        /// The stand-in has no layout groups or fitters, so every rect already holds its final
+        /// size; there is nothing to recompute.
+        /// </summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
+    }
+}
