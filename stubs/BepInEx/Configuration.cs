@@ -228,6 +228,11 @@ namespace BepInEx.Configuration
         public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) =>
             TryGetEntry(new ConfigDefinition(section, key), out entry);
 
+        /// <summary>Definitions of the bound entries, in binding order.</summary>
+        public ICollection<ConfigDefinition> Keys => _entries.Select(entry => entry.Definition).ToList();
+
+        public ConfigEntryBase this[ConfigDefinition key] => _entries.First(entry => entry.Definition.Equals(key));
+
         /// <summary>Reads the file again; bound entries take its values, other keys are kept for later binds.</summary>
         public void Reload()
         {

@@ -138,6 +138,7 @@ namespace UnityEngine
 
         internal static void Step(Coroutine c)
         {
+            c.SteppedFrame = Time.frameCount;
             try
             {
                 while (c.Stack.Count > 0)
@@ -214,6 +215,7 @@ namespace UnityEngine
         internal readonly MonoBehaviour Owner;
         internal readonly Stack<IEnumerator> Stack = new();
         internal object Wait;
+        internal int SteppedFrame;
         internal bool Done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -222,10 +224,7 @@ namespace UnityEngine
             Stack.Push(routine);
         }
 
-        internal bool Ready() => Wait switch
-        {
-            Coroutine other => other.Done,
-            _ => true
-        };
+        /// <summary>A coroutine resumes at most once a frame, and never in the frame it last ran.</summary>
+        internal bool Ready() => Time.frameCount > SteppedFrame && (Wait is not Coroutine other || other.Done);
     }
 }
