@@ -56,6 +56,7 @@ namespace TeleportEverything.Example
             StubRuntime.Reset();
             Chainloader.PluginInfos.Clear();
             Localization.instance = new Localization("English");
+            SiblingModule.HostIsAdmin = SiblingModule.ServerReachable = true;
             Directory.CreateDirectory(_configFolder);
             Paths.ConfigPath = _configFolder;
             var atlas = new Texture2D(512, 512, TextureFormat.RGBA32, false) { name = "Font atlas" };
@@ -194,7 +195,7 @@ namespace TeleportEverything.Example
             return true;
         }
 
-        private static readonly string[] BeforeLoad = { "help", "plugin", "effect", "portal", "entrance", "word", "quit" };
+        private static readonly string[] BeforeLoad = { "help", "plugin", "effect", "word", "quit" };
 
         private const string Help =
             "load | frames [N] | wait SECONDS | keys KEY[+KEY...] | screen | click NAME|LABEL|#N | set NAME|LABEL|#N VALUE\n" +
