@@ -73,7 +73,7 @@ namespace TeleportEverything.Example
         /// </summary>
         public void Load()
         {
-            if (Plugin != null) return;
+            if (Plugin != null || _loader == null) return;
             foreach (string module in _modules)
             {
                 if (!ModuleTypes.TryGetValue(module, out Type type)) { _out.WriteLine("Unknown module " + module); continue; }
@@ -163,7 +163,7 @@ namespace TeleportEverything.Example
                         Input.Press(words[1].Split('+').Select(k => Enum.Parse<KeyCode>(k, true)).ToArray());
                         StubRuntime.RunFrame();
                         break;
-                    case "screen": Screen(_out); break;
+                    case "screen": Screen(_out); if (words.Length > 1 && words[1] == "rows") Rows(); break;
                     case "click": Click(rest); break;
                     case "set": Set(words); break;
                     case "portal": Place<TeleportWorld>(words, (p, v) => p.m_activationRange = v); Portals(); break;
@@ -182,6 +182,7 @@ namespace TeleportEverything.Example
                     case "config": SetConfig(words); break;
                     case "cfg": _out.Write(File.ReadAllText(Path.Combine(_configFolder, words[1] + ".cfg"))); break;
                     case "input": InputState(); break;
+                    case "scroll": Input.SetScroll(float.Parse(words[1], CultureInfo.InvariantCulture)); StubRuntime.RunFrame(); break;
                     case "admin": SiblingModule.HostIsAdmin = words[1] == "on"; break;
                     case "server": SiblingModule.ServerReachable = words[1] == "up"; break;
                     default: _out.WriteLine("Unknown command: " + words[0] + " (try help)"); break;
@@ -198,7 +199,7 @@ namespace TeleportEverything.Example
         private static readonly string[] BeforeLoad = { "help", "plugin", "effect", "word", "quit" };
 
         private const string Help =
-            "load | frames [N] | wait SECONDS | keys KEY[+KEY...] | screen | click NAME|LABEL|#N | set NAME|LABEL|#N VALUE\n" +
+            "load | frames [N] | wait SECONDS | keys KEY[+KEY...] | scroll N | screen [rows] | click NAME|LABEL|#N | set NAME|LABEL|#N VALUE\n" +
             "portal [RANGE] | entrance [OFFSET] | portals | effect [NAME] [BASE] [INTENSITY] | plugin GUID NAME VERSION\n" +
             "leave | join [dedicated] | open|close inventory|map|console|textinput|store|chat|menu | player dead|alive|teleporting|arrived\n" +
             "intro on|off | word KEY TEXT | cm | cm click LABEL | config GUID SECTION/KEY/VALUE | cfg GUID | input | admin on|off | server up|down | quit";
@@ -415,13 +416,20 @@ namespace TeleportEverything.Example
             StubRuntime.RunFrame();
         }
 
-        /// <summary>What the game's own input code reads this frame.</summary>
+        /// <summary>The height of every shown setting row, in order.</summary>
+        private void Rows()
+        {
+            var rows = Resources.FindObjectsOfTypeAll<RectTransform>().Where(r => r.name == "Setting row" && r.gameObject.activeInHierarchy);
+            _out.WriteLine("Row heights: " + string.Join(", ", rows.Select(r => r.sizeDelta.y.ToString(CultureInfo.InvariantCulture))));
+        }
+
+        /// <summary>What the game's own input code reads now; the scroll wheel as the camera read it in the last frame.</summary>
         private void InputState()
         {
             Player player = Player.m_localPlayer;
-            _out.WriteLine($"Player takes input: {(player == null ? "no player" : player.LastTakeInput.ToString())}, controller takes input: {(player == null ? "no player" : player.GetComponent<PlayerController>().LastTakeInput.ToString())}");
-            _out.WriteLine($"Scroll wheel: {ZInput.GetMouseScrollWheel().ToString(CultureInfo.InvariantCulture)}, jump button down: {ZInput.GetButtonDown("Jump")}");
-            _out.WriteLine($"Cursor: {ZCursor.LockState}, visible {ZCursor.IsVisible}; pause menu shown: {Menu.IsVisible()}");
+            _out.WriteLine($"Player takes input: {(player == null ? "no player" : player.TakeInput().ToString())}, controller takes input: {(player == null ? "no player" : player.GetComponent<PlayerController>().TakeInput(false).ToString())}");
+            _out.WriteLine($"Scroll wheel: {(GameCamera.instance == null ? 0f : GameCamera.instance.LastScroll).ToString(CultureInfo.InvariantCulture)}, jump button down: {ZInput.GetButtonDown("Jump")}");
+            _out.WriteLine($"Cursor: {ZCursor.LockState}, visible {ZCursor.IsVisible}; pause menu shown: {Menu.IsVisible()}; inventory shown: {InventoryGui.IsVisible()}");
         }
     }
 

@@ -50,7 +50,7 @@ public sealed class UiConfigRequest
 
 /// <summary>
 /// Status is "Ok", "Pending", or a refusal: "Invalid", "Denied", "Conflict", "UnknownRequest" or
-/// "Busy". A refusal carries its message as a serialized string payload.
+/// "Busy". A refusal, and a Pending answer, carries its message as a serialized string payload.
 /// </summary>
 public sealed class UiConfigResponse
 {
@@ -61,8 +61,8 @@ public sealed class UiConfigResponse
 }
 
 /// <summary>
-/// A module's settings: Cfg holds .cfg values by "Section/Key" in their .cfg text form, Yaml the
-/// settings kept as one YAML document.
+/// A module's settings: Cfg holds .cfg values by "Section/Key" as text (True/False, numbers as
+/// the panel writes them), Yaml the settings kept as one YAML document.
 /// </summary>
 public sealed class ModuleConfigurationCandidate
 {

@@ -40,15 +40,16 @@ public class GameCamera : MonoBehaviour
     public float m_minDistance = 1f;
     public float m_maxDistance = 8f;
     public float m_zoomSens = 1f;
+    /// <summary>The scroll wheel movement the camera zoomed by in its last LateUpdate.</summary>
+    public float LastScroll;
 
     private void Awake() => instance = this;
 
     private void LateUpdate()
     {
         UpdateMouseCapture();
-        if (Player.m_localPlayer == null || GameGui.AnyOpen()) return;
-        float distance = m_distance - ZInput.GetMouseScrollWheel() * m_zoomSens;
-        m_distance = System.Math.Clamp(distance, m_minDistance, m_maxDistance);
+        LastScroll = Player.m_localPlayer == null || GameGui.AnyOpen() ? 0f : ZInput.GetMouseScrollWheel();
+        m_distance = System.Math.Clamp(m_distance - LastScroll * m_zoomSens, m_minDistance, m_maxDistance);
     }
 
     /// <summary>Locks and hides the cursor while playing; frees it while no player exists or a game window is open.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the shared part of the sibling modules (TeleportCreatures, TeleportCarts, TeleportBoats, QuickTeleport): their settings and their answer to the panel's ModuleConfigProtocolV1; not the real modules.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -27,6 +28,7 @@ public abstract class SiblingModule : BaseUnityPlugin
     public static bool ServerReachable = true;
 
     private const string AdminOnly = "Only the host or a server administrator can change this policy.";
+    private static readonly string Waiting = P.SerializePayload("Waiting for the server to answer.");
     private readonly List<Setting> _settings = new List<Setting>();
     private readonly Queue<UiConfigRequest> _toServer = new Queue<UiConfigRequest>();
     private readonly Dictionary<string, UiConfigResponse> _answers = new Dictionary<string, UiConfigResponse>();
@@ -70,12 +72,12 @@ public abstract class SiblingModule : BaseUnityPlugin
         UiConfigResponse response;
         if (request.Operation == "Poll" || request.Operation == "Status")
             response = _answers.TryGetValue(request.RequestId, out UiConfigResponse answer) ? answer
-                : _toServer.Any(waiting => waiting.RequestId == request.RequestId) ? Answer(request, "Pending", "")
+                : _toServer.Any(waiting => waiting.RequestId == request.RequestId) ? Answer(request, "Pending", Waiting)
                 : Refuse(request, "UnknownRequest", "This module has no record of that request.");
         else if (request.Scope == "Server")
         {
             _toServer.Enqueue(request);
-            response = Answer(request, "Pending", "");
+            response = Answer(request, "Pending", Waiting);
         }
         else response = _answers[request.RequestId] = Process(request);
         return P.WriteResponse(response);
@@ -177,7 +179,7 @@ public abstract class SiblingModule : BaseUnityPlugin
         foreach (Setting setting in _settings.Where(s => s.Scope == scope))
         {
             object value = defaults ? setting.Entry.DefaultValue : setting.Entry.BoxedValue;
-            if (setting.IsCfg) candidate.Cfg[setting.Id.Substring(4)] = TomlTypeConverter.ConvertToString(value, setting.Entry.SettingType);
+            if (setting.IsCfg) candidate.Cfg[setting.Id.Substring(4)] = PanelText(value, setting.Entry.SettingType);
             else candidate.Yaml = ConfigurationFields.Set(candidate.Yaml, setting.Id, Payload(setting, value));
         }
         return candidate;
@@ -187,7 +189,16 @@ public abstract class SiblingModule : BaseUnityPlugin
     private static string Payload(Setting setting, object value)
         => setting.Kind == "StringList" || setting.Kind == "PortalRules" ? (string)value
             : value is string text ? P.SerializePayload(text)
-            : TomlTypeConverter.ConvertToString(value, setting.Entry.SettingType);
+            : PanelText(value, setting.Entry.SettingType);
+
+    /// <summary>
+    /// A value in the panel's own text form: True or False, and numbers with two decimals as its
+    /// sliders write them; anything else in its .cfg form. A saved draft so reads back as the same text.
+    /// </summary>
+    private static string PanelText(object value, Type type)
+        => value is bool flag ? flag.ToString()
+            : value is float number ? number.ToString("0.00", CultureInfo.InvariantCulture)
+            : TomlTypeConverter.ConvertToString(value, type);
 
     /// <summary>
     /// Checks every field of the scope against its setting before anything is written, so a refused
@@ -246,7 +257,7 @@ public abstract class SiblingModule : BaseUnityPlugin
 
     /// <summary>Changes whenever the scope's saved settings change, including edits made to the .cfg itself.</summary>
     private string Revision(string scope)
-        => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(P.SerializePayload(Candidate(scope, false))))).Substring(0, 12);
+        => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(string.Join("\n", _settings.Where(s => s.Scope == scope).Select(s => s.Entry.GetSerializedValue()))))).Substring(0, 12);
 
     private static UiConfigResponse Answer(UiConfigRequest request, string status, string payload, string revision = "")
         => new UiConfigResponse { RequestId = request.RequestId, Status = status, Payload = payload, Revision = revision };
