@@ -253,6 +253,12 @@ namespace TeleportEverything.Example
             return text == null ? control.gameObject.name : text.text;
         }
 
+        private Selectable TryFind(string target)
+        {
+            try { return Find(target); }
+            catch (ArgumentException) { return null; }
+        }
+
         /// <summary>Finds a control of the last screen by number, or a shown one by name or label.</summary>
         private Selectable Find(string target)
         {
@@ -275,8 +281,10 @@ namespace TeleportEverything.Example
 
         private void Set(string[] words)
         {
-            Selectable control = Find(words[1]);
-            string value = string.Join(" ", words.Skip(2));
+            // A name may hold spaces: the longest leading words that name a shown control win.
+            int split = Enumerable.Range(2, words.Length - 2).Reverse().FirstOrDefault(n => TryFind(string.Join(" ", words.Skip(1).Take(n - 1))) != null, 2);
+            Selectable control = Find(string.Join(" ", words.Skip(1).Take(split - 1)));
+            string value = string.Join(" ", words.Skip(split));
             if (!control.IsInteractable()) { _out.WriteLine("That control is disabled."); return; }
             switch (control)
             {
