@@ -239,6 +239,7 @@ namespace TeleportEverything.Example
             switch (control)
             {
                 case Toggle toggle: return $"toggle \"{Label(control)}\" {(toggle.isOn ? "on" : "off")}{state}";
+                case Scrollbar _: return "scrollbar" + state;
                 case Slider slider: return $"slider {name} = {slider.value.ToString("0.###", CultureInfo.InvariantCulture)} ({slider.minValue.ToString(CultureInfo.InvariantCulture)}..{slider.maxValue.ToString(CultureInfo.InvariantCulture)}){state}";
                 case TMP_InputField input: return $"textbox {name} \"{input.text}\"{state}";
                 case TMP_Dropdown dropdown:
