@@ -329,7 +329,7 @@ namespace TeleportEverything.Example
 
         /// <summary>
         /// Plays an effect: an object with an audio source at its base volume and a fade; after one
-        /// frame its volume is printed. "effect early" made it before the plugin loaded.
+        /// frame the volumes are printed. Typed before the plugins load, it wakes before them.
         /// </summary>
         private void Effect(string[] words)
         {
@@ -343,11 +343,6 @@ namespace TeleportEverything.Example
             go.SetActive(true);
             _world.Add(go);
             StubRuntime.RunFrame();
-            Effects();
-        }
-
-        private void Effects()
-        {
             foreach (EffectFade fade in Resources.FindObjectsOfTypeAll<EffectFade>().Where(e => e.gameObject.activeInHierarchy))
                 _out.WriteLine($"Effect {fade.name}: volume {fade.GetComponent<AudioSource>().volume.ToString("0.###", CultureInfo.InvariantCulture)}");
         }
@@ -437,8 +432,8 @@ namespace TeleportEverything.Example
         {
             Player player = Player.m_localPlayer;
             _out.WriteLine($"Player takes input: {(player == null ? "no player" : player.TakeInput().ToString())}, controller takes input: {(player == null ? "no player" : player.GetComponent<PlayerController>().TakeInput(false).ToString())}");
-            _out.WriteLine($"Scroll wheel: {(GameCamera.instance == null ? 0f : GameCamera.instance.LastScroll).ToString(CultureInfo.InvariantCulture)}, jump button down: {ZInput.GetButtonDown("Jump")}");
-            _out.WriteLine($"Cursor: {ZCursor.LockState}, visible {ZCursor.IsVisible}; pause menu shown: {Menu.IsVisible()}; inventory shown: {InventoryGui.IsVisible()}");
+            _out.WriteLine($"Scroll wheel: {(GameCamera.instance == null ? 0f : GameCamera.instance.LastScroll).ToString(CultureInfo.InvariantCulture)}, inventory shown: {InventoryGui.IsVisible()}");
+            _out.WriteLine($"Cursor: {ZCursor.LockState}, visible {ZCursor.IsVisible}; pause menu shown: {Menu.IsVisible()}");
         }
     }
 

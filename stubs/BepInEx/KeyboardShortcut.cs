@@ -28,10 +28,6 @@ namespace BepInEx.Configuration
         public bool IsDown() =>
             MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && Modifiers.All(Input.GetKey);
 
-        /// <summary>True while the main key and every modifier are held.</summary>
-        public bool IsPressed() =>
-            MainKey != KeyCode.None && Input.GetKey(MainKey) && Modifiers.All(Input.GetKey);
-
         public string Serialize() =>
             MainKey == KeyCode.None ? "None" : string.Join(" + ", Modifiers.Append(MainKey));
 

@@ -6,8 +6,6 @@ public class Character : MonoBehaviour
 {
     /// <summary>Set by the host to kill or revive the character.</summary>
     public bool Dead;
-    /// <summary>Result of TakeInput on the last Update.</summary>
-    public bool LastTakeInput;
 
     public bool IsDead() => Dead;
 
@@ -16,11 +14,6 @@ public class Character : MonoBehaviour
     public bool TakeInput()
     {
         return this == Player.m_localPlayer && !IsDead() && !GameGui.AnyOpen();
-    }
-
-    private void Update()
-    {
-        LastTakeInput = TakeInput();
     }
 }
 
@@ -41,9 +34,6 @@ public class Player : Character
 
 public class PlayerController : MonoBehaviour
 {
-    /// <summary>Result of TakeInput(false) on the last Update.</summary>
-    public bool LastTakeInput;
-
     /// <summary>
     /// Whether input goes to the player on this object: only the local player, and not while a game
     /// menu is open; mouse look (look = true) also stops while the inventory frees the cursor.
@@ -54,11 +44,6 @@ public class PlayerController : MonoBehaviour
         if (Player.m_localPlayer == null || gameObject != Player.m_localPlayer.gameObject) return false;
         if (GameGui.AnyOpen()) return false;
         return !look || !InventoryGui.IsVisible();
-    }
-
-    private void Update()
-    {
-        LastTakeInput = TakeInput(false);
     }
 }
 

@@ -8,10 +8,7 @@ public static class ZInput
     /// <summary>Keys of the game's named buttons.</summary>
     public static readonly Dictionary<string, KeyCode> ButtonKeys = new Dictionary<string, KeyCode>
     {
-        ["Jump"] = KeyCode.Space,
-        ["Inventory"] = KeyCode.Tab,
-        ["Map"] = KeyCode.M,
-        ["Use"] = KeyCode.E
+        ["Inventory"] = KeyCode.Tab
     };
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -39,9 +39,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Holds a key down from the next frame on, or releases it in the next frame.</summary>
-        public static void SetKey(KeyCode key, bool held) => (held ? QueuedDown : QueuedUp).Add(key);
-
         public static void SetMouseButton(int button, bool held) => MouseHeld[button] = held;
 
         /// <summary>The wheel moves by this much during the next frame only.</summary>

@@ -172,10 +172,6 @@ namespace UnityEngine
     {
         public static int frameCount { get; internal set; }
 
-        public static float realtimeSinceStartup => StubRuntime.Clock;
-
-        public static float unscaledTime => StubRuntime.Clock;
-
         public static float time => StubRuntime.Clock;
 
         public static float deltaTime => StubRuntime.FrameSeconds;
