@@ -130,12 +130,16 @@ namespace TeleportEverything.Example
             Menu.Visible = InventoryGui.Visible = Minimap.Open = global::Console.Visible = TextInput.Visible = StoreGui.Visible = false;
         }
 
-        /// <summary>Unloads: the plugin objects are destroyed as when the game quits.</summary>
+        /// <summary>
+        /// Unloads: the plugin objects are destroyed as when the game quits; then the world's portals
+        /// and entrances are printed once, as they stand without the plugin.
+        /// </summary>
         public void Quit()
         {
             if (_loader == null) return;
             Object.DestroyImmediate(_loader);
             _loader = null;
+            Portals();
         }
 
         /// <summary>Runs one command; false after "quit".</summary>

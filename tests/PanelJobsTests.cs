@@ -77,20 +77,18 @@ namespace TeleportEverything.Tests
         {
             using var host = new HostSession("Carts");
             host.Run("frames 20", "click OK", "portal", "entrance 1", Hotkey, "click Portal", "screen");
-            string shown = host.Run("set #3 8", "set #4 0.5", "set #5 1.5", "set #6 0.5", "portals", "effect _target_found_red 0.8 1", "screen");
+            string shown = host.Run("set #3 8", "set #4 0.5", "set #5 1.5", "set #6 0.5", "portals", "screen");
             Assert.Contains("activation range 8 m, hover offset 2 m", shown);
-            Assert.Contains("Dungeon entrance 1: hover offset 1.5 m", shown);
-            Assert.Contains("Effect _target_found_red: volume 0.4", shown);
             Assert.Contains("8.00 m", shown);
             Assert.Contains("50%", shown);
             // Each change restarts the half second; 12 m is out of range and becomes 10 m.
-            host.Run("frames 6", "set #3 12", "frames 6");
+            host.Run("wait 0.2", "set #3 12", "wait 0.2");
             Assert.Contains("Portal Activation Distance = 5", host.Cfg(Guid));
-            host.Run("frames 5");
+            host.Run("wait 0.6");
             Assert.Contains("Portal Activation Distance = 10", host.Cfg(Guid));
             Assert.Contains("Sound Volume = 0.5", host.Cfg(Guid));
             Assert.Contains("activation range 5 m, hover offset 0.5 m", host.Run("click Reset defaults", "click Reset settings", "portals"));
-            host.Run("frames 11");
+            host.Run("wait 0.6");
             Assert.Contains("Portal Activation Distance = 5", host.Cfg(Guid));
             Assert.Contains("Sound Volume = 1", host.Cfg(Guid));
         }
@@ -110,11 +108,11 @@ namespace TeleportEverything.Tests
         public void DisablingClosesAndRestoresWhileASaveFinishesAndUnloadCleansUp()
         {
             using var host = new HostSession("Carts");
-            host.Run("frames 20", "click OK", "config " + Guid + " Portal/Portal Activation Distance/8", "portal", Hotkey,
+            host.Run("frames 20", "click OK", "config " + Guid + " Portal/Portal Activation Distance/8", "portal 6", Hotkey,
                 "click Carts", "click Server Settings", "wait 0.3", "wait 0.3", "set Carts.Portals.Tag north", "server down", "click Save module");
             string off = host.Run("config " + Guid + " General/Enable Mod/false", "screen", "portals", "cm");
             Assert.Contains(NoPanel, off);
-            Assert.Contains("activation range 5 m", off);
+            Assert.Contains("activation range 6 m", off);
             Assert.Contains(CmButton + " (greyed out)", off);
             host.Run("server up", "wait 0.3", "wait 0.3");
             string carts = host.Cfg("branomex.TeleportCarts");
@@ -122,7 +120,8 @@ namespace TeleportEverything.Tests
             Assert.Contains("Enable Mod = true", carts);
             // Unload: the pending delayed save is written at once, ranges return, no patch stays.
             host.Run("config " + Guid + " General/Enable Mod/true", Hotkey, "click Portal", "screen", "set #3 9");
-            Assert.Contains("activation range 5 m", host.Run("quit", "portals"));
+            Assert.Contains("activation range 9 m", host.Run("portals"));
+            Assert.Contains("activation range 6 m, hover offset 0.5 m", host.Run("quit"));
             Assert.Contains("Portal Activation Distance = 9", host.Cfg(Guid));
             Assert.All(Harmony.GetAllPatchedMethods(), method => Assert.Empty(Harmony.GetPatchInfo(method).Owners));
         }

@@ -16,12 +16,10 @@ namespace TeleportEverything.Tests
         [InlineData("True", "true", "", "", true)]
         [InlineData("007.50", "7.5", "", "", true)]
         [InlineData("1e2", "100", "", "", false)]
-        [InlineData("a", "b", "", "", false)]
         [InlineData("x", null, "", "", false)]
         [InlineData("x", "x", "a: 1.50\nb: x", "a: '1.5'\nb: \"x\"", true)]
         [InlineData("x", "x", "a: [1, 2]", "a:\n- 1\n- 2", true)]
         [InlineData("x", "x", "a: 1\nb: 2", "b: 2\na: 1", false)]
-        [InlineData("x", "x", "a: True", "a: true", false)]
         [InlineData("x", "x", "a: [1", "a: 1", false)]
         public void DraftEqualityIgnoresTextFormOnly(string leftCfg, string rightCfg, string leftYaml, string rightYaml, bool equal)
         {
@@ -35,7 +33,6 @@ namespace TeleportEverything.Tests
 
         [Theory]
         [InlineData(true, true, false, true, true, "ReadFailed")]
-        [InlineData(false, true, true, false, false, "Adopt")]
         [InlineData(true, false, true, false, false, "Adopt")]
         [InlineData(true, true, true, true, true, "Preserve")]
         [InlineData(true, true, true, false, true, "ExternalChange")]

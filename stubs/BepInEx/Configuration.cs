@@ -133,8 +133,6 @@ namespace BepInEx.Configuration
             text.Append("# Default value: ").AppendLine(TomlTypeConverter.ConvertToString(DefaultValue, SettingType));
             if (Description.AcceptableValues != null)
                 text.AppendLine(Description.AcceptableValues.ToDescriptionString());
-            else if (SettingType.IsEnum)
-                text.Append("# Acceptable values: ").AppendLine(string.Join(", ", Enum.GetNames(SettingType)));
         }
     }
 
@@ -148,8 +146,6 @@ namespace BepInEx.Configuration
             _value = (T)DefaultValue;
         }
 
-        public event EventHandler SettingChanged;
-
         public T Value
         {
             get => _value;
@@ -158,7 +154,6 @@ namespace BepInEx.Configuration
                 T clamped = (T)ClampValue(value);
                 if (EqualityComparer<T>.Default.Equals(_value, clamped)) return;
                 _value = clamped;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
                 ConfigFile.OnSettingChanged();
             }
         }
@@ -176,10 +171,6 @@ namespace BepInEx.Configuration
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
         /// <summary>Values read from the file whose keys are not bound yet, kept so Save writes them back.</summary>
         private readonly Dictionary<ConfigDefinition, string> _orphaned = new Dictionary<ConfigDefinition, string>();
-
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-        {
-        }
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
@@ -224,9 +215,6 @@ namespace BepInEx.Configuration
             entry = _entries.FirstOrDefault(candidate => candidate.Definition.Equals(configDefinition)) as ConfigEntry<T>;
             return entry != null;
         }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) =>
-            TryGetEntry(new ConfigDefinition(section, key), out entry);
 
         /// <summary>Definitions of the bound entries, in binding order.</summary>
         public ICollection<ConfigDefinition> Keys => _entries.Select(entry => entry.Definition).ToList();

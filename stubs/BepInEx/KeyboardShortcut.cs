@@ -49,31 +49,23 @@ namespace BepInEx.Configuration
     public static class TomlTypeConverter
     {
         public static bool CanConvert(Type type) =>
-            type == typeof(string) || type == typeof(bool) || type == typeof(int) || type == typeof(long) ||
-            type == typeof(float) || type == typeof(double) || type.IsEnum || type == typeof(KeyboardShortcut);
+            type == typeof(string) || type == typeof(bool) || type == typeof(float) || type == typeof(KeyboardShortcut);
 
         public static string ConvertToString(object value, Type valueType)
         {
             if (valueType == typeof(string)) return Escape((string)value ?? "");
             if (valueType == typeof(bool)) return (bool)value ? "true" : "false";
             if (valueType == typeof(KeyboardShortcut)) return ((KeyboardShortcut)value).Serialize();
-            if (valueType.IsEnum) return value.ToString();
             if (value is IFormattable formattable) return formattable.ToString(null, CultureInfo.InvariantCulture);
             throw new InvalidOperationException("No .cfg converter for " + valueType);
         }
-
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
 
         public static object ConvertToValue(string value, Type valueType)
         {
             if (valueType == typeof(string)) return Unescape(value ?? "");
             if (valueType == typeof(bool)) return bool.Parse(value.Trim());
             if (valueType == typeof(KeyboardShortcut)) return KeyboardShortcut.Deserialize(value);
-            if (valueType.IsEnum) return Enum.Parse(valueType, value.Trim(), true);
-            if (valueType == typeof(int)) return int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
-            if (valueType == typeof(long)) return long.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
             if (valueType == typeof(float)) return float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
-            if (valueType == typeof(double)) return double.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
             throw new InvalidOperationException("No .cfg converter for " + valueType);
         }
 

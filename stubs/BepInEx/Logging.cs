@@ -1,5 +1,4 @@
 // Stand-in for the mod loader's logging (BepInEx.Logging); writes to the console, not the real loader.
-using System;
 
 namespace BepInEx.Logging
 {
@@ -16,9 +15,6 @@ namespace BepInEx.Logging
 
     public class ManualLogSource
     {
-        /// <summary>Raised for every line logged by any source: level, source name, message.</summary>
-        public static event Action<string, string, string> Logged;
-
         public ManualLogSource(string sourceName)
         {
             SourceName = sourceName;
@@ -30,7 +26,6 @@ namespace BepInEx.Logging
         {
             string message = data?.ToString() ?? "";
             System.Console.Out.WriteLine($"[{level}:{SourceName}] {message}");
-            Logged?.Invoke(level.ToString(), SourceName, message);
         }
 
         public void LogError(object data) => Log(LogLevel.Error, data);

@@ -29,15 +29,11 @@ public static class ZCursor
     public static void Hide() => IsVisible = false;
 }
 
-/// <summary>The player camera: captures the mouse while playing and zooms with the scroll wheel.</summary>
+/// <summary>The player camera: captures the mouse while playing and reads the scroll wheel.</summary>
 public class GameCamera : MonoBehaviour
 {
     public static GameCamera instance;
-    public float m_distance = 4f;
-    public float m_minDistance = 1f;
-    public float m_maxDistance = 8f;
-    public float m_zoomSens = 1f;
-    /// <summary>The scroll wheel movement the camera zoomed by in its last LateUpdate.</summary>
+    /// <summary>The scroll wheel movement the camera read in its last LateUpdate.</summary>
     public float LastScroll;
 
     private void Awake() => instance = this;
@@ -46,7 +42,6 @@ public class GameCamera : MonoBehaviour
     {
         UpdateMouseCapture();
         LastScroll = Player.m_localPlayer == null || GameGui.AnyOpen() ? 0f : ZInput.GetMouseScrollWheel();
-        m_distance = System.Math.Clamp(m_distance - LastScroll * m_zoomSens, m_minDistance, m_maxDistance);
     }
 
     /// <summary>Locks and hides the cursor while playing; frees it while no player exists or a game window is open.</summary>

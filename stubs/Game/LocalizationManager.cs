@@ -5,15 +5,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Text.Json;
 
 namespace LocalizationManager
 {
     public static class Localizer
     {
         /// <summary>
-        /// Adds the calling plugin's embedded translations ("*.translations.&lt;Language&gt;.yml" or
-        /// ".json"; English first, then the game's language) to Localization.instance.
+        /// Adds the calling plugin's embedded translations ("*.translations.&lt;Language&gt;.yml";
+        /// English first, then the game's language) to Localization.instance.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Load()
@@ -25,12 +24,10 @@ namespace LocalizationManager
             {
                 foreach (string resource in plugin.GetManifestResourceNames())
                 {
-                    bool yaml = resource.EndsWith(".translations." + language + ".yml", StringComparison.OrdinalIgnoreCase);
-                    bool json = resource.EndsWith(".translations." + language + ".json", StringComparison.OrdinalIgnoreCase);
-                    if (!yaml && !json) continue;
+                    if (!resource.EndsWith(".translations." + language + ".yml", StringComparison.OrdinalIgnoreCase)) continue;
                     using var reader = new StreamReader(plugin.GetManifestResourceStream(resource));
                     string text = reader.ReadToEnd();
-                    foreach (var word in json ? JsonSerializer.Deserialize<Dictionary<string, string>>(text) : ReadYaml(text))
+                    foreach (var word in ReadYaml(text))
                         localization.AddWord(word.Key, word.Value);
                 }
             }

@@ -361,7 +361,6 @@ namespace UnityEngine
 
         public Vector3 localEulerAngles
         {
-            get => localRotation.eulerAngles;
             set => localRotation = Quaternion.Euler(value);
         }
 

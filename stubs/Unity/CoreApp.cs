@@ -7,11 +7,8 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public static readonly List<string> OpenedUrls = new();
-
         public static void OpenURL(string url)
         {
-            OpenedUrls.Add(url);
             System.Console.Out.WriteLine("OpenURL " + url);
         }
     }
@@ -27,8 +24,6 @@ namespace UnityEngine
     {
         /// <summary>Every live object of the type, active or not, scene object or asset.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live.OfType<T>().Where(o => !o.Destroyed).ToArray();
-
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.Live.Where(o => !o.Destroyed && type.IsInstanceOfType(o)).ToArray();
     }
 
     public static class GUI

@@ -57,8 +57,6 @@ namespace UnityEngine.EventSystems
             Middle
         }
 
-        public Vector2 position { get; set; }
-
         public InputButton button { get; set; }
     }
 

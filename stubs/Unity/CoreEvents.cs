@@ -19,8 +19,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => Listeners.Remove(call);
-
         public void Invoke()
         {
             foreach (UnityAction listener in Listeners.ToArray())
@@ -33,8 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => Listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> QueuedDown = new();
         private static readonly HashSet<KeyCode> QueuedUp = new();
         private static readonly HashSet<KeyCode> Tapped = new();
-        private static readonly bool[] MouseHeld = new bool[7];
 
         private static Vector2 _queuedScroll;
 
@@ -27,7 +26,8 @@ namespace UnityEngine
 
         public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
 
-        public static bool GetMouseButton(int button) => MouseHeld[button];
+        /// <summary>No mouse button is held: the host feeds keys and the wheel only.</summary>
+        public static bool GetMouseButton(int button) => false;
 
         /// <summary>The keys go down (and are held) during the next frame only; they come up in the frame after.</summary>
         public static void Press(params KeyCode[] keys)
@@ -38,8 +38,6 @@ namespace UnityEngine
                 Tapped.Add(key);
             }
         }
-
-        public static void SetMouseButton(int button, bool held) => MouseHeld[button] = held;
 
         /// <summary>The wheel moves by this much during the next frame only.</summary>
         public static void SetScroll(float y) => _queuedScroll = new Vector2(0f, y);
@@ -74,7 +72,6 @@ namespace UnityEngine
             QueuedDown.Clear();
             QueuedUp.Clear();
             Tapped.Clear();
-            System.Array.Clear(MouseHeld);
             mousePosition = Vector3.zero;
             mouseScrollDelta = _queuedScroll = Vector2.zero;
         }
@@ -212,12 +209,5 @@ namespace UnityEngine
         None,
         Locked,
         Confined
-    }
-
-    public static class Cursor
-    {
-        public static CursorLockMode lockState { get; set; }
-
-        public static bool visible { get; set; } = true;
     }
 }

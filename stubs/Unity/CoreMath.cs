@@ -144,21 +144,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
-        /// <summary>Degrees in 0..360, for the rotation about z, then x, then y that Euler builds.</summary>
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float m02 = 2f * (x * z + w * y), m22 = 1f - 2f * (x * x + y * y);
-                float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z);
-                float m12 = 2f * (y * z - w * x);
-                float ax = MathF.Asin(Math.Clamp(-m12, -1f, 1f)), ay = MathF.Atan2(m02, m22), az = MathF.Atan2(m10, m11);
-                return new Vector3(Degrees(ax), Degrees(ay), Degrees(az));
-            }
-        }
-
-        private static float Degrees(float radians) => (radians * Mathf.Rad2Deg % 360f + 360f) % 360f;
-
         public static Quaternion Euler(float x, float y, float z)
         {
             float d = MathF.PI / 360f;
@@ -273,8 +258,6 @@ namespace UnityEngine
         public static int RoundToInt(float f) => (int)MathF.Round(f, MidpointRounding.ToEven);
 
         public static float Sqrt(float f) => MathF.Sqrt(f);
-
-        public static float Atan(float f) => MathF.Atan(f);
 
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
 

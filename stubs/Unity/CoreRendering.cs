@@ -5,14 +5,5 @@ namespace UnityEngine.Rendering
     // keeps the import valid, since an empty namespace is not visible from another assembly.
     public enum CompareFunction
     {
-        Disabled,
-        Never,
-        Less,
-        Equal,
-        LessEqual,
-        Greater,
-        NotEqual,
-        GreaterEqual,
-        Always
     }
 }

@@ -63,7 +63,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every live object at once and clears input, cursor, opened URLs, GUI and event-system state.</summary>
+        /// <summary>Destroys every live object at once and clears input, GUI and event-system state.</summary>
         public static void Reset()
         {
             foreach (GameObject go in Object.Live.OfType<GameObject>().Where(g => g.transform.parent == null).ToList())
@@ -77,9 +77,6 @@ namespace UnityEngine
             PendingDestroys.Clear();
             Coroutines.Clear();
             Input.Clear();
-            Cursor.lockState = CursorLockMode.None;
-            Cursor.visible = true;
-            Application.OpenedUrls.Clear();
             GUI.enabled = true;
             GUILayout.Drawn.Clear();
             GUILayout.Clicks.Clear();
@@ -194,16 +191,18 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Counts real time, not the frame clock, as Unity's does.</summary>
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        private readonly float _until;
+        private readonly System.Diagnostics.Stopwatch _watch = System.Diagnostics.Stopwatch.StartNew();
+        private readonly float _time;
 
         public WaitForSecondsRealtime(float time)
         {
-            _until = StubRuntime.Clock + time;
+            _time = time;
         }
 
-        public override bool keepWaiting => StubRuntime.Clock < _until;
+        public override bool keepWaiting => _watch.Elapsed.TotalSeconds < _time;
     }
 
     public sealed class Coroutine : YieldInstruction

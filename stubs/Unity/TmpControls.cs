@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler, ISubmitHandler
+    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler
     {
         private string _text = "";
         private bool _focused;
@@ -30,19 +30,9 @@ namespace TMPro
         {
         }
 
-        public class SelectionEvent : UnityEvent<string>
-        {
-        }
-
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 
         public RectTransform textViewport { get; set; }
 
@@ -163,29 +153,11 @@ namespace TMPro
 
         public virtual void OnSelect(BaseEventData eventData)
         {
-            onSelect.Invoke(_text);
             ActivateInputField();
         }
 
         public virtual void OnDeselect(BaseEventData eventData)
         {
-            DeactivateInputField();
-            onDeselect.Invoke(_text);
-        }
-
-        /// <summary>Submitting an edited field ends the edit; submitting an idle one starts it.</summary>
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!Usable)
-            {
-                return;
-            }
-            if (!_focused)
-            {
-                ActivateInputField();
-                return;
-            }
-            onSubmit.Invoke(_text);
             DeactivateInputField();
         }
 

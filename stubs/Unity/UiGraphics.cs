@@ -8,9 +8,6 @@ namespace UnityEngine.UI
         private static Material _defaultGraphicMaterial;
         private Material _material;
 
-        /// <summary>The tint a colour transition last faded to; the renderer's colour, kept apart from color.</summary>
-        internal Color CanvasTint = Color.white;
-
         public static Material defaultGraphicMaterial
         {
             get
@@ -36,10 +33,9 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform => transform as RectTransform;
 
-        /// <summary>No frames are drawn between now and the end of a fade, so the target tint applies at once.</summary>
+        /// <summary>The renderer's tint fade; the stand-in draws nothing, so there is nothing to fade.</summary>
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
-            CanvasTint = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, CanvasTint.a);
         }
     }
 

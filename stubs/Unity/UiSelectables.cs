@@ -117,15 +117,10 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public virtual void Select()
-        {
-            EventSystem.current?.SetSelectedGameObject(gameObject);
-        }
-
         private protected bool Usable => isActiveAndEnabled && IsInteractable();
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         public class ButtonClickedEvent : UnityEvent
         {
@@ -140,17 +135,9 @@ namespace UnityEngine.UI
                 onClick.Invoke();
             }
         }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (Usable)
-            {
-                onClick.Invoke();
-            }
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
         private bool _isOn;
 
@@ -186,14 +173,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && Usable)
-            {
-                isOn = !isOn;
-            }
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (Usable)
             {
                 isOn = !isOn;
             }
