@@ -39,6 +39,7 @@ namespace TeleportEverything.Example
         private readonly List<GameObject> _world = new List<GameObject>();
         private readonly List<Selectable> _controls = new List<Selectable>();
         private GameObject _loader;
+        private GameObject _hovered;
         private TMP_FontAsset _font;
 
         public Host(string configFolder, IEnumerable<string> modules, TextWriter output)
@@ -169,6 +170,7 @@ namespace TeleportEverything.Example
                         break;
                     case "screen": Screen(_out); if (words.Length > 1 && words[1] == "rows") Rows(); break;
                     case "click": Click(rest); break;
+                    case "hover": Hover(rest); break;
                     case "set": Set(words); break;
                     case "portal": Place<TeleportWorld>(words, (p, v) => p.m_activationRange = v); Portals(); break;
                     case "entrance": Place<Teleport>(words, (t, v) => t.m_hoverOffset = v); Portals(); break;
@@ -203,7 +205,7 @@ namespace TeleportEverything.Example
         private static readonly string[] BeforeLoad = { "help", "plugin", "effect", "word", "quit" };
 
         private const string Help =
-            "load | frames [N] | wait SECONDS | keys KEY[+KEY...] | scroll N | screen [rows] | click NAME|LABEL|#N | set NAME|LABEL|#N VALUE\n" +
+            "load | frames [N] | wait SECONDS | keys KEY[+KEY...] | scroll N | screen [rows] | click|hover NAME|LABEL|#N | set NAME|LABEL|#N VALUE\n" +
             "portal [RANGE] | entrance [OFFSET] | portals | effect [NAME] [BASE] [INTENSITY] | plugin GUID NAME VERSION\n" +
             "leave | join [dedicated] | open|close inventory|map|console|textinput|store|chat|menu | player dead|alive|teleporting|arrived\n" +
             "intro on|off | word KEY TEXT | cm | cm click LABEL | config GUID SECTION/KEY/VALUE | cfg GUID | input | admin on|off | server up|down | quit";
@@ -281,6 +283,16 @@ namespace TeleportEverything.Example
             if (!control.IsInteractable()) { _out.WriteLine("That control is disabled."); return; }
             EventSystem.current.SetSelectedGameObject(control.gameObject);
             ExecuteEvents.Execute<IPointerClickHandler>(control.gameObject, new PointerEventData(EventSystem.current), (handler, data) => handler.OnPointerClick((PointerEventData)data));
+            StubRuntime.RunFrame();
+        }
+
+        /// <summary>The pointer leaves the control it was over and enters this one; then a frame runs.</summary>
+        private void Hover(string target)
+        {
+            GameObject control = Find(target).gameObject;
+            if (_hovered != null) ExecuteEvents.Execute<IPointerExitHandler>(_hovered, new PointerEventData(EventSystem.current), (handler, data) => handler.OnPointerExit((PointerEventData)data));
+            _hovered = control;
+            ExecuteEvents.Execute<IPointerEnterHandler>(control, new PointerEventData(EventSystem.current), (handler, data) => handler.OnPointerEnter((PointerEventData)data));
             StubRuntime.RunFrame();
         }
 

@@ -122,7 +122,9 @@ namespace TeleportEverything.Tests
             Pick("Use base creature rules", "Wolf", "Boar");
             Pick("No creatures denied", "Neck");
             Pick(Num(host.Run("click Add", "screen"), "button \"Any portal tag\""), "+cave");
-            editor = host.Run("click Move up", "click Add", "click Remove", "screen");
+            // Moving rebuilds the dialog with a fresh priority box, so a bad text typed before no longer blocks staging.
+            Assert.Contains("Edit portal rules (2)", host.Run("set " + Num(host.Run("screen"), "textbox Input \"\"") + " x1", "click Move up", "click Stage rules", "screen"));
+            editor = host.Run("click Edit portal rules (2)", "click Add", "click Remove", "screen");
             Assert.Contains("button \"Rule 2 of 2\"", editor);
             Assert.Contains("textbox Input \"home\"", editor);
             host.Run("click Stage rules");

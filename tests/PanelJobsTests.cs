@@ -136,6 +136,7 @@ namespace TeleportEverything.Tests
             string panel = host.Run("click Gut", "word te_ui_portal Portale", "word te_ui_settings_template {0}-Einstellungen", Hotkey, "click Carts", "screen");
             Assert.Contains("button \"Portale\" name=Portal", panel);
             Assert.Contains("Carts-Einstellungen", panel);
+            Assert.Contains("Save module saves the complete module draft in this scope", host.Run("frames 2", "hover Save module", "screen"));
             Assert.Contains("button \"Close\"", panel);
             // A template that names a missing argument falls back to the English one.
             Assert.Contains("Carts settings", host.Run("word te_ui_settings_template Einstellungen {1}", "click Overview", "click Carts", "screen"));

@@ -16,6 +16,8 @@ namespace TeleportEverything.ConfigurationUi
             /// </summary>
             internal void Render()
             {
+                // Every rebuild makes a fresh priority box, so no invalid flag outlives its text.
+                invalid = false;
                 RectTransform pane = aas.Modal("Portal rules", 710f, 650f, 20f, 12f);
                 aas.Label(pane, UiText.Get("Rules with lower priority numbers run first; ties follow list order. A rule's selected portal tags and portal types must all match. Select at least one. An inherited allowed-creatures list uses the base list; an empty list allows none."), 20f, 50f, 655f, 63f, 16f, true);
                 aas.Button(pane, "Add", 20f, 122f, 125f, () =>
