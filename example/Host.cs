@@ -305,7 +305,11 @@ namespace TeleportEverything.Example
             if (!control.IsInteractable()) { _out.WriteLine("That control is disabled."); return; }
             switch (control)
             {
-                case Slider slider: slider.value = float.Parse(value, CultureInfo.InvariantCulture); break;
+                case Slider slider:
+                    // Dragging a slider selects it first, as a pointer press does.
+                    EventSystem.current.SetSelectedGameObject(slider.gameObject);
+                    slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+                    break;
                 case TMP_InputField input:
                     // Typed while focused, then focus leaves the box, which ends the edit.
                     EventSystem.current.SetSelectedGameObject(input.gameObject);

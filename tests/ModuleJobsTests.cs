@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace TeleportEverything.Tests
@@ -48,8 +49,16 @@ namespace TeleportEverything.Tests
             Assert.Contains("slider Carts.Search.Distance/slider = 10 (1..100)", server);
             Assert.Contains("button \"Lox\" name=Carts.PulledByCreatures.Allow", server);
             Assert.Contains("button \"Save module\" (disabled)", server);
-            // 150 m is out of range: the slider row keeps it at 100.
-            string edited = host.Run("set Carts.Search.Distance 150", "click Carts.PulledByCreatures.Allow", "click Boar", "click Done", "screen");
+            // Text that is no number is refused and the box shows the draft again.
+            string refused = host.Run("set Carts.Search.Distance abc", "frames 2", "screen");
+            Assert.Contains("This value could not be staged. Check its format.", refused);
+            Assert.Contains("textbox Carts.Search.Distance \"10.00\"", refused);
+            // The redrawn page gives focus back to the new slider, not to the old one.
+            host.Run("set Carts.Search.Distance/slider 50", "frames 2");
+            Assert.True(EventSystem.current.currentSelectedGameObject?.activeInHierarchy);
+            // 150 m is out of range: the slider row keeps it at 100. An added "boar" is the
+            // listed Boar, ignoring case: one click takes it out again.
+            string edited = host.Run("set Carts.Search.Distance 150", "click Carts.PulledByCreatures.Allow", "set Input boar", "click Add search text", "click Boar", "click Boar", "click Done", "screen");
             Assert.Contains("textbox Carts.Search.Distance \"100.00\"", edited);
             Assert.Contains("button \"Lox, Boar\" name=Carts.PulledByCreatures.Allow", edited);
             Assert.Contains("button \"Carts *\"", edited);

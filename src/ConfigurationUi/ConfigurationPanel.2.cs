@@ -320,8 +320,9 @@ namespace TeleportEverything.ConfigurationUi
                 if (focusedBeforeRedraw != null && EventSystem.current != null)
                 {
                     // Unlike Draw, this searches inactive children too and does not require the
-                    // control to be interactable.
-                    Selectable target = _content.GetComponentsInChildren<Selectable>(true).FirstOrDefault(candidate => candidate.gameObject.name == focusedBeforeRedraw);
+                    // control to be interactable. The old page's controls, deactivated but not yet
+                    // destroyed, come first under the same names, so the last match is taken.
+                    Selectable target = _content.GetComponentsInChildren<Selectable>(true).LastOrDefault(candidate => candidate.gameObject.name == focusedBeforeRedraw);
                     if (target != null) EventSystem.current.SetSelectedGameObject(target.gameObject);
                 }
                 _layoutFrame = Time.frameCount;

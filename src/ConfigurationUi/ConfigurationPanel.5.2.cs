@@ -193,19 +193,19 @@ namespace TeleportEverything.ConfigurationUi
                 // and patterns that are not in the catalog still appear and can be unchecked.
                 // Source pickers show the selection plus 80 more entries; other pickers show at
                 // most 200.
-                foreach (string value in visible.Union(values, StringComparer.OrdinalIgnoreCase).Where(value => ((inheritControl != null && !inherit) || nullable || values.Contains(value, StringComparer.OrdinalIgnoreCase)) && (query.Length == 0 || value.IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0)).Take(title.StartsWith("Source ") ? values.Count + 80 : 200))
+                foreach (string value in visible.Union(values, StringComparer.OrdinalIgnoreCase).Where(value => ((inheritControl == null && !inherit) || nullable || values.Contains(value, StringComparer.OrdinalIgnoreCase)) && (query.Length == 0 || value.IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0)).Take(title.StartsWith("Source ") ? values.Count + 80 : 200))
                 {
                     string item = value;
                     // Toggling an item clears inherit, because any explicit choice replaces the
-                    // inherited list. Added items are kept sorted without regard to case, while
-                    // removal compares exactly.
-                    Button(content, item + (values.Contains(item, StringComparer.OrdinalIgnoreCase) ? " ✓" : ""), 4, y, 600, () => { values = values.Contains(item, StringComparer.OrdinalIgnoreCase) ? values.Where(value2 => value2 != item).ToList() : values.Append(item).OrderBy(value2 => value2, StringComparer.OrdinalIgnoreCase).ToList(); inherit = false; refresh(); }); y += 50; shown++;
+                    // inherited list. Added items are kept sorted, and removal matches, without
+                    // regard to case.
+                    Button(content, item + (values.Contains(item, StringComparer.OrdinalIgnoreCase) ? " ✓" : ""), 4, y, 600, () => { values = values.Contains(item, StringComparer.OrdinalIgnoreCase) ? values.Where(value2 => !string.Equals(value2, item, StringComparison.OrdinalIgnoreCase)).ToList() : values.Append(item).OrderBy(value2 => value2, StringComparer.OrdinalIgnoreCase).ToList(); inherit = false; refresh(); }); y += 50; shown++;
                 }
                 if (shown == 0) Label(content, search.Trim().Length > 0 ? UiText.Get("No matching prefabs") : title.StartsWith("Source ") ? UiText.Get("No portal links found") : UiText.Get("Search creature prefabs or add a custom pattern"), 8, 8, 620, 36);
                 count.text = string.Format(UiText.Get("{0} selected"), values.Count);
             };
             // Only nullable lists get the inherit checkbox. Turning inherit on empties the
-            // explicit selection, so Done returns an empty list rather than the old picks.
+            // explicit selection, and Done returns null rather than the old picks.
             if (nullable) inheritControl = Checkbox(modal, UiText.Get(title == "Allow" ? "Use base creature rules" : title == "Source tags" ? "Any portal tag" : "Any portal prefab"), 20, 57, 620, inherit, value => { inherit = value; if (value) values.Clear(); refresh(); });
             else inherit = false;
             InputBox(modal, "", 20, 110, 450, 42, value => search = value, true, "Search prefabs or add a custom pattern");
@@ -215,7 +215,7 @@ namespace TeleportEverything.ConfigurationUi
             string instruction = title == "Allowed Allies" || title == "Allowed Enemies" ? UiText.Get("Custom IDs and * / ? patterns are kept. An empty allowed list transports no creatures.") : title == "Allow" ? UiText.Get("Custom IDs and * / ? patterns are kept. No selected creatures pass this rule. Use the inherited Allow list to follow the base creature rules.") : title == "Source tags" ? UiText.Get("Choose one or more portal link tags. Leave all unchecked to match any tag.") : title == "Source prefabs" ? UiText.Get("Custom prefab IDs and * / ? patterns are kept. Leave all unchecked to match any portal prefab.") : UiText.Get("Custom IDs and * / ? patterns are kept. Denied creatures stay blocked when this rule matches.");
             Label(modal, instruction, 20, allies ? 466 : 535, 650, 42, 15, true);
             if (allies) Label(modal, UiText.Get("Allowed Allies only controls which tamed allies can travel. It does not make creatures tameable. To tame more vanilla creatures, install a taming mod."), 20, 514, 650, 60, 15, true);
-            Button(modal, "Done", 20, 580, 300, () => { CloseModal(); done(values); });
+            Button(modal, "Done", 20, 580, 300, () => { CloseModal(); done(inherit ? null : values); });
             Button(modal, "Cancel", 350, 580, 300, () => { CloseModal(); cancel?.Invoke(); });
             refresh();
         }
@@ -235,9 +235,9 @@ namespace TeleportEverything.ConfigurationUi
             {
                 CloseModal(); var modal = Modal(UiText.Get("PortalRules=" + (index + 1) + " of " + Math.Max(1, rules.Count))); PortalRuleDraft rule = rules.Count == 0 ? null : rules[index]; var content = Scroll(modal, 20, 60, 660, 270);
                 Button(modal, "Brightness: " + (rule?.Color ?? "Any"), 20, 120, 650, () => Choose(UiText.Get("Brightness"), new[] { "Any", "Blue", "Yellow", "Green", "White" }, value => { rule.Color = value; CloseModal(); show(); }, show, rule.Color ?? "Any"));
-                ToggleCopy(modal, "Portal has a required tag", 270, rule.Tag != null, value => { rule.Tag = value ? (rule.Tag ?? "") : null; CloseModal(); show(); }); InputBox(modal, "Required portal tag", 340, rule.Tag ?? "", value => { if (rule.Tag != null) rule.Tag = value; });
-                ToggleCopy(modal, "Restrict portal type", 410, rule.Prefabs != null, value => { rule.Prefabs = value ? (rule.Prefabs ?? new List<string>()) : null; CloseModal(); show(); }); Button(modal, string.Format("{0} selected", rule.Prefabs?.Count ?? 0), 20, 480, 650, () => { CloseModal(); PickList("Source prefabs", rule.Prefabs, new List<string>(portalPrefabs), false, value => { rule.Prefabs = value; show(); }, show); });
-                Label(modal, UiText.Get("Blue = one Flametal ingot. Yellow = 35–50 m. Green = over 50 m."), 20, 560, 560, 40, 16, true); Toggle(modal, "Stealth portal only", 610, rule.Stealth == true, value => { rule.Stealth = value ? true : (bool?)null; CloseModal(); show(); });
+                ToggleCopy(modal, "Portal has a required tag", 270, rule?.Tag != null, value => { rule.Tag = value ? (rule.Tag ?? "") : null; CloseModal(); show(); }); InputBox(modal, "Required portal tag", 340, rule?.Tag ?? "", value => { if (rule.Tag != null) rule.Tag = value; });
+                ToggleCopy(modal, "Restrict portal type", 410, rule?.Prefabs != null, value => { rule.Prefabs = value ? (rule.Prefabs ?? new List<string>()) : null; CloseModal(); show(); }); Button(modal, string.Format("{0} selected", rule?.Prefabs?.Count ?? 0), 20, 480, 650, () => { CloseModal(); PickList("Source prefabs", rule.Prefabs, new List<string>(portalPrefabs), false, value => { rule.Prefabs = value; show(); }, show); });
+                Label(modal, UiText.Get("Blue = one Flametal ingot. Yellow = 35–50 m. Green = over 50 m."), 20, 560, 560, 40, 16, true); Toggle(modal, "Stealth portal only", 610, rule?.Stealth == true, value => { rule.Stealth = value ? true : (bool?)null; CloseModal(); show(); });
                 Button(modal, "Previous", 20, 610, 215, () => { CloseModal(); if (index > 0) index--; show(); }, index > 0); Button(modal, "Next", 248, 610, 215, () => { CloseModal(); if (index + 1 < rules.Count) index++; show(); }, index + 1 < rules.Count); Button(modal, "Add rule above", 475, 610, 195, () => { CloseModal(); rules.Insert(index, new PortalRuleDraft()); show(); });
                 // After a delete the index is clamped to the last remaining rule, and to 0 when
                 // none remain.

@@ -172,8 +172,9 @@ internal sealed partial class ConfigurationPanel : IDisposable
             string rowText = row.StableId.StartsWith("cfg:") ? value : Scalar(value);
             if (sliderRow) rowText = SnapNumber((float)rowRawValue, rowStep, rowMin, rowMax, rowWhole);
             // Typed text is parsed with the invariant culture and snapped to the slider grid
-            // before it is stored.
-            rowInput = InputBox(_content, rowText, 640f, controlY, 435f, 42f, value => Set(draft, row, sliderRow ? SnapNumber(float.Parse(value, CultureInfo.InvariantCulture), rowStep, rowMin, rowMax, rowWhole) : value));
+            // before it is stored. Text that is no number is refused, and the redraw shows the
+            // draft's value again.
+            rowInput = InputBox(_content, rowText, 640f, controlY, 435f, 42f, value => { if (!sliderRow) Set(draft, row, value); else if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float typed)) Set(draft, row, SnapNumber(typed, rowStep, rowMin, rowMax, rowWhole)); else { _message = "This value could not be staged. Check its format."; _contentRedraw = true; } });
             rowInput.gameObject.name = row.StableId;
             FieldState(rowInput, enabled);
             if (sliderRow)

@@ -28,7 +28,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
         var colors = UI.ColorBlock.defaultColorBlock; colors.highlightedColor = new Color(1, .82f, .40f); colors.selectedColor = colors.highlightedColor; toggle.colors = colors;
         // The listener is added after the initial value is set, so only user changes reach the
         // action.
-        Label(root, text, 44, 2, w-50, 36, 18).alignment = TMPro.TextAlignmentOptions.Left; toggle.onValueChanged.AddListener(v => action(v)); root.gameObject.SetActive(true); return toggle;
+        Label(root, text, 44, 2, w-50, 36, 18).alignment = TMPro.TextAlignmentOptions.Left; toggle.onValueChanged.AddListener(v => { mark.SetActive(v); action(v); }); root.gameObject.SetActive(true); return toggle;
     }
     private static void FieldState(UI.Selectable control, bool enabled)
     {

@@ -250,8 +250,8 @@ namespace TeleportEverything.ConfigurationUi
                 int y = 0;
                 foreach (var row in rows)
                 {
-                    string id = row; bool pass = values.Contains(id);
-                    NoWrapLabel(Button(list, (pass ? "• " : "") + id + (pass ? " ✓" : ""), 10f, y, 615f, () => { if (values.Contains(id)) values.Remove(id); else values.Add(id); refresh(); }, true, pass, false, true));
+                    string id = row; bool pass = values.Contains(id, StringComparer.OrdinalIgnoreCase);
+                    NoWrapLabel(Button(list, (pass ? "• " : "") + id + (pass ? " ✓" : ""), 10f, y, 615f, () => { if (pass) values.RemoveAll(value => string.Equals(value, id, StringComparison.OrdinalIgnoreCase)); else values.Add(id); refresh(); }, true, pass, false, true));
                     y += 50;
                 }
                 list.sizeDelta = new Vector2(640f, Math.Max(listHeight, y));
@@ -265,7 +265,7 @@ namespace TeleportEverything.ConfigurationUi
             InputBox(pane, "", 20f, 110f, 450f, 42f, v => { search = v; refresh(); }, true, "Search prefabs or add a custom pattern");
             // The trimmed search text is added to the caller's catalog in place and selected. Text
             // that is blank after trimming only refreshes the list.
-            Button(pane, "Add search text", 485f, 110f, 195f, () => { string id = search.Trim(); if (id.Length > 0) { if (!catalog.Contains(id)) catalog.Add(id); if (!values.Contains(id)) values.Add(id); } refresh(); }, true, false, true, false);
+            Button(pane, "Add search text", 485f, 110f, 195f, () => { string id = search.Trim(); if (id.Length > 0) { if (!catalog.Contains(id, StringComparer.OrdinalIgnoreCase)) catalog.Add(id); if (!values.Contains(id, StringComparer.OrdinalIgnoreCase)) values.Add(id); } refresh(); }, true, false, true, false);
             string hintText = title == "Allowed Allies" || title == "Allowed Enemies" ? UiText.Get("Custom IDs and * / ? patterns are kept. An empty allowed list transports no creatures.") : title == "Allow" ? UiText.Get("Custom IDs and * / ? patterns are kept. No selected creatures pass this rule. Use the inherited Allow list to follow the base creature rules.") : title == "Source tags" ? UiText.Get("Choose one or more portal link tags. Leave all unchecked to match any tag.") : title == "Source prefabs" ? UiText.Get("Custom prefab IDs and * / ? patterns are kept. Leave all unchecked to match any portal prefab.") : UiText.Get("Custom IDs and * / ? patterns are kept. Denied creatures stay blocked when this rule matches.");
             // The list ends at 185 + 275 = 460 for allies and 185 + 345 = 530 otherwise, so the
             // hint sits just below it at 466 or 535.

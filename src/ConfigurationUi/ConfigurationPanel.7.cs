@@ -76,8 +76,8 @@ namespace TeleportEverything.ConfigurationUi
                 image.color = new Color(0.91f, 0.79f, 0.5f); image.raycastTarget = false;
             }
 
-            Triangle(-40, w - 30, cy + 17);
-            Triangle(40, w - 24, cy + 22);
+            Triangle(-40, -30, cy + 17);
+            Triangle(40, -24, cy + 22);
 
             RectTransform template = Box(root, "Template", Color.white);
             template.anchorMin = new Vector2(0, 0); template.anchorMax = new Vector2(1, 0);
@@ -228,8 +228,8 @@ namespace TeleportEverything.ConfigurationUi
                 GameObject diagonal = new GameObject("Diagonal", typeof(RectTransform));
                 diagonal.transform.SetParent(mark.transform, false);
                 RectTransform rect = (RectTransform)diagonal.transform;
-                rect.anchoredPosition = new Vector2(tx, ty); rect.offsetMin = new Vector2(-hw * 0.5f, -7 * 0.5f);
-                rect.offsetMax = new Vector2(hw * 0.5f, 7 * 0.5f); rect.localEulerAngles = new Vector3(0, 0, rotation);
+                rect.offsetMin = new Vector2(-hw * 0.5f, -7 * 0.5f); rect.offsetMax = new Vector2(hw * 0.5f, 7 * 0.5f);
+                rect.anchoredPosition = new Vector2(tx, ty); rect.localEulerAngles = new Vector3(0, 0, rotation);
                 Image image = diagonal.AddComponent<Image>();
                 image.color = new Color(1.0f, 0.82f, 0.4f); image.raycastTarget = false;
                 image.rectTransform.sizeDelta = new Vector2(hw, 7);

@@ -22,10 +22,9 @@ namespace TeleportEverything.ConfigurationUi
                 aas.Label(pane, UiText.Get("Rules with lower priority numbers run first; ties follow list order. A rule's selected portal tags and portal types must all match. Select at least one. An inherited allowed-creatures list uses the base list; an empty list allows none."), 20f, 50f, 655f, 63f, 16f, true);
                 aas.Button(pane, "Add", 20f, 122f, 125f, () =>
                 {
-                    // The default id comes from the list length, so after a removal a new rule can
-                    // reuse an id that is still in the list; with two rules and the first removed,
-                    // Add gives "rule-2" again.
-                    rules.Add(new PortalRuleDraft { Id = "rule-" + (rules.Count + 1).ToString() });
+                    // The default id is the first "rule-N" from the list length up that no rule
+                    // holds; with two rules and the first removed, Add gives "rule-3".
+                    rules.Add(new PortalRuleDraft { Id = "rule-" + Enumerable.Range(rules.Count + 1, rules.Count + 1).First(n => rules.All(r => r.Id != "rule-" + n)).ToString() });
                     index = rules.Count - 1;
                     // Each rebuild creates a fresh priority box, so a stale invalid flag would
                     // block staging with no bad value left on screen.
