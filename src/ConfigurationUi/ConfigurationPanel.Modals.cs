@@ -25,7 +25,7 @@ namespace TeleportEverything.ConfigurationUi
 
         private sealed partial class PortalRulesEditor
         {
-            private readonly ConfigurationPanel aas;
+            private readonly ConfigurationPanel panel;
             private readonly List<PortalRuleDraft> rules;
             private readonly List<string> prefabs;
             private readonly List<string> portalPrefabs;
@@ -35,7 +35,7 @@ namespace TeleportEverything.ConfigurationUi
 
             internal PortalRulesEditor(ConfigurationPanel panel, List<PortalRuleDraft> rules, List<string> prefabs, List<string> portalPrefabs, Action<List<PortalRuleDraft>> done)
             {
-                aas = panel; this.rules = rules; this.prefabs = prefabs; this.portalPrefabs = portalPrefabs; this.done = done;
+                this.panel = panel; this.rules = rules; this.prefabs = prefabs; this.portalPrefabs = portalPrefabs; this.done = done;
             }
         }
     }

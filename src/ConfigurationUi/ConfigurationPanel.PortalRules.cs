@@ -18,9 +18,9 @@ namespace TeleportEverything.ConfigurationUi
             {
                 // Every rebuild makes a fresh priority box, so no invalid flag outlives its text.
                 invalid = false;
-                RectTransform pane = aas.Modal("Portal rules", 710f, 650f, 20f, 12f);
-                aas.Label(pane, UiText.Get("Rules with lower priority numbers run first; ties follow list order. A rule's selected portal tags and portal types must all match. Select at least one. An inherited allowed-creatures list uses the base list; an empty list allows none."), 20f, 50f, 655f, 63f, 16f, true);
-                aas.Button(pane, "Add", 20f, 122f, 125f, () =>
+                RectTransform pane = panel.Modal("Portal rules", 710f, 650f, 20f, 12f);
+                panel.Label(pane, UiText.Get("Rules with lower priority numbers run first; ties follow list order. A rule's selected portal tags and portal types must all match. Select at least one. An inherited allowed-creatures list uses the base list; an empty list allows none."), 20f, 50f, 655f, 63f, 16f, true);
+                panel.Button(pane, "Add", 20f, 122f, 125f, () =>
                 {
                     // The default id is the first "rule-N" from the list length up that no rule
                     // holds; with two rules and the first removed, Add gives "rule-3".
@@ -40,19 +40,19 @@ namespace TeleportEverything.ConfigurationUi
                     index = Math.Min(index, rules.Count - 1);
                     PortalRuleDraft rule = rules[index];
 
-                    aas.Button(pane, UiText.Format("Rule {0} of {1}", index + 1, rules.Count), 155f, 122f, 260f, ShowRulePicker, true, false, true);
-                    aas.Button(pane, "Remove", 430f, 122f, 245f, () =>
+                    panel.Button(pane, UiText.Format("Rule {0} of {1}", index + 1, rules.Count), 155f, 122f, 260f, ShowRulePicker, true, false, true);
+                    panel.Button(pane, "Remove", 430f, 122f, 245f, () =>
                     {
                         rules.RemoveAt(index);
                         invalid = false;
                         Render();
                     }, true, false, true);
 
-                    aas.Label(pane, "Rule name", 20f, 184f, 120f, 38f, 18f, true);
-                    aas.InputBox(pane, rule.Id, 155f, 184f, 520f, 42f, v => rule.Id = v, false, "");
+                    panel.Label(pane, "Rule name", 20f, 184f, 120f, 38f, 18f, true);
+                    panel.InputBox(pane, rule.Id, 155f, 184f, 520f, 42f, v => rule.Id = v, false, "");
 
-                    aas.Label(pane, "Rule priority", 20f, 238f, 130f, 38f, 18f, true);
-                    aas.InputBox(pane, rule.Priority?.ToString(CultureInfo.InvariantCulture) ?? "", 155f, 238f, 250f, 42f, v =>
+                    panel.Label(pane, "Rule priority", 20f, 238f, 130f, 38f, 18f, true);
+                    panel.InputBox(pane, rule.Priority?.ToString(CultureInfo.InvariantCulture) ?? "", 155f, 238f, 250f, 42f, v =>
                     {
                         // An empty or blank box clears the priority instead of counting as an
                         // error.
@@ -75,10 +75,10 @@ namespace TeleportEverything.ConfigurationUi
                         // The draft keeps its last good priority; only the flag stops the bad text
                         // from being staged.
                         invalid = true;
-                        aas._message = "Priority must be a whole number or empty.";
+                        panel._message = "Priority must be a whole number or empty.";
                     }, false, "");
 
-                    aas.Button(pane, "Move up", 430f, 238f, 115f, () =>
+                    panel.Button(pane, "Move up", 430f, 238f, 115f, () =>
                     {
                         // The button is already disabled at the edge, but the click handler checks
                         // again before indexing.
@@ -92,7 +92,7 @@ namespace TeleportEverything.ConfigurationUi
                         }
                     }, index > 0, false, true);
 
-                    aas.Button(pane, "Move down", 555f, 238f, 120f, () =>
+                    panel.Button(pane, "Move down", 555f, 238f, 120f, () =>
                     {
                         if (index + 1 < rules.Count)
                         {
@@ -114,11 +114,11 @@ namespace TeleportEverything.ConfigurationUi
                 }
                 else
                 {
-                    aas.Label(pane, "No portal-specific rules. The base creature filters apply.", 20f, 210f, 650f, 90f, 18f, true);
+                    panel.Label(pane, "No portal-specific rules. The base creature filters apply.", 20f, 210f, 650f, 90f, 18f, true);
                 }
 
-                aas.Button(pane, "Stage rules", 20f, 570f, 300f, StageRules, true, false, true);
-                aas.Button(pane, "Cancel", 350f, 570f, 300f, aas.CloseModal, true, false, true);
+                panel.Button(pane, "Stage rules", 20f, 570f, 300f, StageRules, true, false, true);
+                panel.Button(pane, "Cancel", 350f, 570f, 300f, panel.CloseModal, true, false, true);
 
                 void AddListRow(string title, List<string> items, int y, List<string> choices, Action<List<string>> set)
                 {
@@ -128,7 +128,7 @@ namespace TeleportEverything.ConfigurationUi
                         : title == "Deny" ? "Blocked Creatures"
                         : title == "Source tags" ? "Portal Tags"
                         : "Portal Types";
-                    aas.Label(pane, label, 20f, y, 150f, 38f, 18f, true);
+                    panel.Label(pane, label, 20f, y, 150f, 38f, 18f, true);
 
                     string summary;
                     if (items == null || items.Count == 0)
@@ -147,11 +147,11 @@ namespace TeleportEverything.ConfigurationUi
                         summary = string.Join(", ", items.Take(3));
                     }
 
-                    aas.Button(pane, summary, 185f, y, 490f, () =>
+                    panel.Button(pane, summary, 185f, y, 490f, () =>
                     {
                         // The fourth argument is false only for Deny; the other lists are passed
                         // true.
-                        aas.PickList(title, items, choices, title != "Deny", v =>
+                        panel.PickList(title, items, choices, title != "Deny", v =>
                         {
                             set(v);
                             Render();
@@ -162,7 +162,7 @@ namespace TeleportEverything.ConfigurationUi
 
             internal void ShowRulePicker()
             {
-                aas.Choose("Select a rule", rules.Select((r, i) => (i + 1) + ": " + r.Id), v =>
+                panel.Choose("Select a rule", rules.Select((r, i) => (i + 1) + ": " + r.Id), v =>
                 {
                     // Picker entries are "number: id", so the index is read from the text before
                     // the first colon; an id that contains a colon does not change this.
@@ -177,11 +177,11 @@ namespace TeleportEverything.ConfigurationUi
                 // stays open.
                 if (invalid)
                 {
-                    aas._message = "Correct the invalid priority before staging.";
+                    panel._message = "Correct the invalid priority before staging.";
                     return;
                 }
 
-                aas.CloseModal();
+                panel.CloseModal();
                 // Hands the edited list back to the caller that opened the editor.
                 done(rules);
             }
