@@ -176,7 +176,7 @@ namespace TeleportEverything.ConfigurationUi
 
         private void HeaderTitle()
         {
-            TMP_Text title = Heading(_window, "Teleport Everything", 350f, 14f, 480f, TabHeight, 40f);
+            TMP_Text title = Heading(_window, "Teleport Everything", 350f, 14f, 480f, 46f, 40f);
             title.textWrappingMode = TextWrappingModes.NoWrap; title.alignment = TextAlignmentOptions.Center;
             if (_theme.HasTitleStyle)
             {
@@ -203,11 +203,11 @@ namespace TeleportEverything.ConfigurationUi
             foreach (GameObject descriptionTip in _rowTips) if (descriptionTip != null) UnityEngine.Object.Destroy(descriptionTip);
             _rowTips.Clear();
             _compact = _compactSetting.Value; _rows = 0; _contentExtent = PageScrollHeight;
-            Transform targetParent = _content;
+            RectTransform targetParent = _content;
             // Row builders such as PortalSetting temporarily point _content at a row container, so
             // the finally block puts back the scroll content even if a page builder throws.
             try { if (_tab == "Portal") PortalSettings(); else if (_tab == "Overview") Overview(); else if (_tab == "Items") Development(); else if (_tab == "QuickTeleport" && (!_modules.ContainsKey(_tab) || _modules[_tab].Exchange == null)) QuickTeleport(); else EditModule(); }
-            finally { _content = (RectTransform)targetParent; }
+            finally { _content = targetParent; }
             // Content height is the larger of the recorded extent and rows * RowStep + 20. The
             // kept scroll is clamped to 0..(height - viewport), so a page that got shorter never
             // scrolls past its end.
@@ -243,7 +243,7 @@ namespace TeleportEverything.ConfigurationUi
             {
                 // Measures the help text with a throwaway label at the real width, then destroys
                 // it. The height never drops below 18.
-                TMP_Text descriptionSizer = Label(_content, UiText.Get(help), 16f, rowY, 610, 38, 15, true); descriptionHeight = Mathf.Max(18f, descriptionSizer.GetPreferredValues(descriptionSizer.text, 610f, float.PositiveInfinity).y); descriptionSizer.gameObject.SetActive(false); UnityEngine.Object.Destroy(descriptionSizer.gameObject);
+                TMP_Text descriptionSizer = Label(_content, UiText.Get(help), 16f, rowY, NameW, 38, 15, true); descriptionHeight = Mathf.Max(18f, descriptionSizer.GetPreferredValues(descriptionSizer.text, NameW, float.PositiveInfinity).y); descriptionSizer.gameObject.SetActive(false); UnityEngine.Object.Destroy(descriptionSizer.gameObject);
                 // The row spans enough RowStep slots for a 33-unit title, the description and 6
                 // units of padding, with at least one slot. Extra slots are reserved by advancing
                 // _rows.
@@ -258,13 +258,13 @@ namespace TeleportEverything.ConfigurationUi
             // In compact mode the row's widgets go into a tip container that shows the help text.
             // _content is switched back after the slider is built.
             if (_compact) _content = BeginRowTip(rowY, UiText.Get(label), UiText.Get(help));
-            Ellipsize(Label(_content, label, 16f, titleY, 610, 30, 19, true)).alignment = TextAlignmentOptions.MidlineLeft;
+            Ellipsize(Label(_content, label, 16f, titleY, NameW, 30, 19, true)).alignment = TextAlignmentOptions.MidlineLeft;
             TMP_Text valueText = Label(_content, FormatPortalValue(entry.Value, unit), 955f, valueY + 7, 120, 28, 18, true); valueText.alignment = TextAlignmentOptions.Right; Ellipsize(valueText);
-            if (!_compact) Label(_content, help, 16f, titleY + 31, 610, descriptionHeight + 2f, 15, true);
+            if (!_compact) Label(_content, help, 16f, titleY + 31, NameW, descriptionHeight + 2f, 15, true);
             Slider settingSlider = null;
             // The slider variable is declared before assignment so the callback can refer to it.
             // The null check covers callbacks fired while the slider is still being created.
-            settingSlider = NumberSlider(_content, 640f, valueY + 2, 303, minimum, maximum, entry.Value, value =>
+            settingSlider = NumberSlider(_content, ControlX, valueY + 2, 303, minimum, maximum, entry.Value, value =>
             {
                 // Snaps to the step and clamps to the range. With step .05, 0.537 becomes
                 // round(10.74) * .05 = 0.55.
@@ -390,11 +390,11 @@ namespace TeleportEverything.ConfigurationUi
                 TMP_Text version = Label(header, "TeleportEverything 3.0.19", 832, 15, 280, 30, 18, true);
                 version.alignment = TextAlignmentOptions.Right; version.color = _theme.StatusColor(StatusTone.Ok);
             }
-            else if (_modules.TryGetValue(_tab, out ModuleEndpoint overviewModule) && overviewModule.Version.Length > 0)
+            else if (_modules.TryGetValue(_tab, out ModuleEndpoint tabModule) && tabModule.Version.Length > 0)
             {
                 // Module names are shown with a "Teleport" prefix, except QuickTeleport.
-                string moduleName = overviewModule.Name == "QuickTeleport" ? overviewModule.Name : "Teleport" + overviewModule.Name;
-                TMP_Text version = Label(header, moduleName + " " + overviewModule.Version, 832, 15, 280, 30, 18, true);
+                string moduleName = tabModule.Name == "QuickTeleport" ? tabModule.Name : "Teleport" + tabModule.Name;
+                TMP_Text version = Label(header, moduleName + " " + tabModule.Version, 832, 15, 280, 30, 18, true);
                 version.alignment = TextAlignmentOptions.Right; version.color = _theme.StatusColor(StatusTone.Ok);
             }
             _modules.TryGetValue("QuickTeleport", out ModuleEndpoint quickTeleportForDescription);

@@ -43,8 +43,8 @@ internal sealed partial class ConfigurationPanel : IDisposable
         {
             // This label exists only to measure the wrapped help height at the 610 px width. It is
             // hidden at once because Destroy is deferred to the end of the frame.
-            TMP_Text probe = Label(_content, displayedReason, 16f, y, 610f, 38f, 15f, true);
-            singleLineReasonHeight = Mathf.Max(18f, probe.GetPreferredValues(probe.text, 610f, float.PositiveInfinity).y);
+            TMP_Text probe = Label(_content, displayedReason, 16f, y, NameW, 38f, 15f, true);
+            singleLineReasonHeight = Mathf.Max(18f, probe.GetPreferredValues(probe.text, NameW, float.PositiveInfinity).y);
             probe.gameObject.SetActive(false);
             UnityEngine.Object.Destroy(probe.gameObject);
             // Reserve 33 px for the title, the measured help height and 6 px of padding, rounded
@@ -71,18 +71,18 @@ internal sealed partial class ConfigurationPanel : IDisposable
         {
             _content = BeginRowTip(y, displayedLabel, displayedReason);
         }
-        TMP_Text title = Ellipsize(Label(_content, displayedLabel, 16f, textY, 610f, 30f, 20f, true));
+        TMP_Text title = Ellipsize(Label(_content, displayedLabel, 16f, textY, NameW, 30f, 20f, true));
         title.alignment = TextAlignmentOptions.MidlineLeft;
         if (!enabled) title.color = new Color(0.57f, 0.54f, 0.48f);
         if (!_compact)
-            Label(_content, displayedReason, 16f, textY + 31, 610f, singleLineReasonHeight + 2f, 15f, true);
+            Label(_content, displayedReason, 16f, textY + 31, NameW, singleLineReasonHeight + 2f, 15f, true);
 
         if (row.Kind == "Toggle" && row.StableId.Equals("cfg:General/Force Server Config", StringComparison.OrdinalIgnoreCase))
         {
             // cfg toggles hold plain "True"/"False". The click writes the opposite of the state
             // drawn here.
             bool yes = bool.Parse(value);
-            Button button = Button(_content, yes ? "Enabled" : "Disabled", 640f, controlY, 435f, () => Set(draft, row, yes ? "False" : "True"), enabled);
+            Button button = Button(_content, yes ? "Enabled" : "Disabled", ControlX, controlY, ControlW, () => Set(draft, row, yes ? "False" : "True"), enabled);
             button.gameObject.name = row.StableId;
             TMP_Text? label = button.GetComponentInChildren<TMP_Text>(true);
             if (label != null) label.color = new Color(0.92f, 0.91f, 0.86f);
@@ -92,7 +92,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
         {
             // cfg rows store plain text. Other rows hold a serialized payload.
             bool yes = row.StableId.StartsWith("cfg:") ? bool.Parse(value) : ModuleConfigProtocolV1.DeserializePayload<bool>(value);
-            Toggle toggle = Toggle(_content, yes ? "Enabled" : "Disabled", 640f, controlY, 435f, yes, v => Set(draft, row, v ? "True" : "False"));
+            Toggle toggle = Toggle(_content, yes ? "Enabled" : "Disabled", ControlX, controlY, ControlW, yes, v => Set(draft, row, v ? "True" : "False"));
             toggle.gameObject.name = row.StableId;
             FieldState(toggle, enabled);
         }
@@ -113,15 +113,15 @@ internal sealed partial class ConfigurationPanel : IDisposable
             int choiceCount = row.AllowedValues.Count;
             // One to three choices are drawn inline. Zero or more than three use a dropdown.
             if (choiceCount > 0 && choiceCount <= 3)
-                InlineChoices(_content, row.StableId, displayOptions, selectedDisplay, 640f, controlY, 435f, SelectDisplay, enabled);
+                InlineChoices(_content, row.StableId, displayOptions, selectedDisplay, ControlX, controlY, ControlW, SelectDisplay, enabled);
             else
             {
                 // The result is -1 when the stored value is not among the allowed values.
                 int selected = Array.FindIndex(displayOptions, option => option.Equals(selectedDisplay, StringComparison.Ordinal));
-                TMP_Dropdown? dropdown = Dropdown(_content, displayOptions, selected, 640f, controlY, 435f, 42f, i => Set(draft, row, allowedValues[i]), enabled);
+                TMP_Dropdown? dropdown = Dropdown(_content, displayOptions, selected, ControlX, controlY, ControlW, 42f, i => Set(draft, row, allowedValues[i]), enabled);
                 // When no dropdown is made, a modal picker is used instead.
                 if (dropdown != null) dropdown.gameObject.name = row.StableId;
-                else PickerButton(_content, selectedDisplay, 640f, controlY, 435f, () => ModalChoice(row.Label, displayOptions, Array.IndexOf(displayOptions, selectedDisplay), SelectDisplay), enabled).gameObject.name = row.StableId;
+                else PickerButton(_content, selectedDisplay, ControlX, controlY, ControlW, () => ModalChoice(row.Label, displayOptions, Array.IndexOf(displayOptions, selectedDisplay), SelectDisplay), enabled).gameObject.name = row.StableId;
             }
         }
         else if (row.Kind == "StringList")
@@ -129,23 +129,23 @@ internal sealed partial class ConfigurationPanel : IDisposable
             List<string> list = ModuleConfigProtocolV1.DeserializePayload<List<string>>(value);
             // Only the first three entries are shown; for example, five entries read "a, b, c…".
             string summary = list.Count == 0 ? UiText.Get(row.StableId.EndsWith(".Allow", StringComparison.Ordinal) ? "No creatures allowed" : "No creatures blocked") : string.Join(", ", list.Take(3)) + (list.Count > 3 ? "…" : "");
-            PickerButton(_content, summary, 640f, controlY, 435f, () => ModalCreatures(row.Label, list, chosen => Set(draft, row, ModuleConfigProtocolV1.SerializePayload(chosen))), enabled).gameObject.name = row.StableId;
+            PickerButton(_content, summary, ControlX, controlY, ControlW, () => ModalCreatures(row.Label, list, chosen => Set(draft, row, ModuleConfigProtocolV1.SerializePayload(chosen))), enabled).gameObject.name = row.StableId;
         }
         else if (row.Kind == "PortalRules")
         {
             List<PortalRuleDraft> rules = ModuleConfigProtocolV1.DeserializePayload<List<PortalRuleDraft>>(value);
-            Button(_content, UiText.Get("Edit portal rules") + $" ({rules.Count})", 640f, controlY, 435f, () => ModalPortals(rules, updated => Set(draft, row, ModuleConfigProtocolV1.SerializePayload(updated))), enabled).gameObject.name = row.StableId;
+            Button(_content, UiText.Get("Edit portal rules") + $" ({rules.Count})", ControlX, controlY, ControlW, () => ModalPortals(rules, updated => Set(draft, row, ModuleConfigProtocolV1.SerializePayload(updated))), enabled).gameObject.name = row.StableId;
         }
         else if (row.Kind == "KeyboardShortcut")
         {
             string displayShortcut = draft == _capturingDraft && row == _capturingRow ? "Press a key…" : ShortcutLabel(Scalar(value));
             if (_compact) Place(title.rectTransform, 16f, textY, 380f, 30f);
             if (_compact) Ellipsize(Label(_content, displayShortcut, 400f, controlY + 7, 230f, 28f, 17f, true)).alignment = TextAlignmentOptions.Right;
-            else Label(_content, displayShortcut, 640f, y + 2 + indent, 435f, 28f, 17f, true);
+            else Label(_content, displayShortcut, ControlX, y + 2 + indent, ControlW, 28f, 17f, true);
             int actionY = _compact ? controlY : y + 32 + indent;
             // Set key stays disabled while any row is capturing, so only one row listens at a
             // time.
-            Button(_content, _capturingDraft == draft && _capturingRow == row ? "Listening…" : "Set key", 640f, actionY, 100f, () => BeginHotkeyCapture(draft, row), enabled && _capturingDraft == null).gameObject.name = row.StableId + "/SetKey";
+            Button(_content, _capturingDraft == draft && _capturingRow == row ? "Listening…" : "Set key", ControlX, actionY, 100f, () => BeginHotkeyCapture(draft, row), enabled && _capturingDraft == null).gameObject.name = row.StableId + "/SetKey";
             // Clear is disabled when the shown value is already "None".
             Button(_content, "Clear", 746, actionY, 80, () => Set(draft, row, BepInEx.Configuration.TomlTypeConverter.ConvertToString(default(BepInEx.Configuration.KeyboardShortcut), typeof(BepInEx.Configuration.KeyboardShortcut))), enabled && Scalar(value) != "None").gameObject.name = row.StableId + "/Clear";
         }
@@ -174,7 +174,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
             // Typed text is parsed with the invariant culture and snapped to the slider grid
             // before it is stored. Text that is no number is refused, and the redraw shows the
             // draft's value again.
-            rowInput = InputBox(_content, rowText, 640f, controlY, 435f, 42f, value => { if (!sliderRow) Set(draft, row, value); else if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float typed)) Set(draft, row, SnapNumber(typed, rowStep, rowMin, rowMax, rowWhole)); else { _message = "This value could not be staged. Check its format."; _contentRedraw = true; } });
+            rowInput = InputBox(_content, rowText, ControlX, controlY, ControlW, 42f, value => { if (!sliderRow) Set(draft, row, value); else if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float typed)) Set(draft, row, SnapNumber(typed, rowStep, rowMin, rowMax, rowWhole)); else { _message = "This value could not be staged. Check its format."; _contentRedraw = true; } });
             rowInput.gameObject.name = row.StableId;
             FieldState(rowInput, enabled);
             if (sliderRow)
@@ -184,7 +184,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
                 // Round to the nearest step, then clamp. With a step of 0.05, the value 0.37
                 // becomes 7 steps, which is 0.35.
                 float last = Mathf.Clamp(Mathf.Round((float)rowRawValue / rowStep) * rowStep, rowMin, rowMax);
-                rowNumberSlider = NumberSlider(_content, 640f, controlY + 2, 300f, rowMin, rowMax, last, v =>
+                rowNumberSlider = NumberSlider(_content, ControlX, controlY + 2, 300f, rowMin, rowMax, last, v =>
                 {
                     float stepped = Mathf.Clamp(Mathf.Round(v / rowStep) * rowStep, rowMin, rowMax);
                     // Drag events that stay on the same step are ignored, so Set runs once per
@@ -398,9 +398,8 @@ internal sealed partial class ConfigurationPanel : IDisposable
     {
         // The dialog needs an open panel and a pending external change with its server view.
         if (!IsOpen || draft.OwnerRead?.Owner == null || draft.ExternalView == null) return;
-        const float H = 710f, W = 650f, X = 20f, Y = 60f;
-        RectTransform dialog = Modal(UiText.Get("Review changed settings"), H, W, X, 12f);
-        RectTransform content = Scroll(dialog, X, Y, 660f, 440f);
+        RectTransform dialog = Modal(UiText.Get("Review changed settings"), 710f, 650f, 20f, 12f);
+        RectTransform content = Scroll(dialog, 20f, 60f, 660f, 440f);
         float contentY = 4f;
         const float rowX = 5f, width = 625f, rowGap = 6f, headerHeight = 50f;
         bool complete = true;
@@ -434,7 +433,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
         }
         // Content is never shorter than the 440 px viewport.
         content.sizeDelta = new Vector2(640f, Math.Max(440f, contentY + 10f));
-        Button(dialog, UiText.Get("Keep my draft"), X, 555f, W, () =>
+        Button(dialog, UiText.Get("Keep my draft"), 20f, 555f, 650f, () =>
         {
             // The draft is rebased onto the current server settings, and its edits are kept.
             DraftOwnerReadResult<ModuleConfigurationCandidate> result = draft.OwnerRead!.AcceptOwner(draft.Candidate!);

@@ -61,7 +61,7 @@ namespace TeleportEverything.ConfigurationUi
             foreach (var warning in draft.View.Warnings.Where(w => !w.StartsWith("TE_ENEMY_SERVER_SETTINGS|", StringComparison.Ordinal) && !ModuleNotices.IsInformational(w))) WarningRow(UiText.Get("Warning") + ": " + UiText.Get(ModuleNotices.Strip(warning)), false);
             if (_tab == "QuickTeleport" && _scope == "Player") QuickTeleportRiskWarningRows(QuickTeleportRiskWarnings.Select(draft.Candidate.Cfg));
             var group = "";
-            var groupRow = 0;
+            var pageOffset = 0;
             // Server General rows come first, Diagnostics last, and everything else in between.
             // Within server General, Enable Mod and Enable Quick Teleport lead, then Force Server
             // Config, then the rest. OrderBy is stable, so ties keep their descriptor order.
@@ -107,7 +107,7 @@ namespace TeleportEverything.ConfigurationUi
                 var localY = _compact ? -1 : 10;
                 // Extra offset applied to every page row so they start below the tab buttons, and
                 // it differs between compact and full layouts.
-                groupRow = 59 - localY - RowStep;
+                pageOffset = 59 - localY - RowStep;
                 if (_scope == "Player" && _creaturePage == "Enemies")
                 {
                     var behaviorStatus = draft.View.Warnings.FirstOrDefault(w => w.StartsWith("TE_ENEMY_SERVER_SETTINGS|", StringComparison.Ordinal));
@@ -132,10 +132,10 @@ namespace TeleportEverything.ConfigurationUi
                     }
                     else if (get("Mode") == "VikingsDontRun") { behavior = UiText.Format("{0}\nNearby enemies block portal use when this behavior is enabled.", UiText.Get("Vikings Don't Run")); behaviorRows = 1; }
                     else { behavior = UiText.Format("{0}\nThe current server rule could not be read.", UiText.Get("Unknown")); behaviorRows = 1; }
-                    var behaviorRow = _rows++ * RowStep + groupRow;
+                    var behaviorRow = _rows++ * RowStep + pageOffset;
                     Heading(_content, "Server Portal Behavior", 16f, behaviorRow + 13 + ControlDy, 680f, 48f, 24f);
-                    Button(_content, "View Server Settings", 640f, behaviorRow + 16 + ControlDy, 435f, () => Scope("Server"));
-                    TextBlockRow(behavior, behaviorRows, groupRow);
+                    Button(_content, "View Server Settings", ControlX, behaviorRow + 16 + ControlDy, ControlW, () => Scope("Server"));
+                    TextBlockRow(behavior, behaviorRows, pageOffset);
                 }
                 group = "";
                 foreach (var row in pageRows)
@@ -143,14 +143,14 @@ namespace TeleportEverything.ConfigurationUi
                     var section = row.StableId.StartsWith("cfg:", StringComparison.Ordinal) ? row.Group : string.Join(" / ", row.StableId.Split(new[] { '.' }).Reverse().Skip(1).Reverse());
                     if (section != group)
                     {
-                        GroupRow(section, groupRow);
+                        GroupRow(section, pageOffset);
                         group = section;
                     }
-                    DrawField(draft, row, groupRow);
+                    DrawField(draft, row, pageOffset);
                 }
                 // The frame spans from its top edge to the end of the last page row, including the
                 // behavior block.
-                var tabBodyHeight = _rows * RowStep + groupRow - tabY;
+                var tabBodyHeight = _rows * RowStep + pageOffset - tabY;
                 Place(tabBody, 4f, tabY, 1092f, tabBodyHeight);
                 Place(tabLine, 4f, tabY, 2f, tabBodyHeight);
                 // Diagnostics are drawn after the frame is sized, so they sit outside the tab
@@ -158,8 +158,8 @@ namespace TeleportEverything.ConfigurationUi
                 var diagnostics = rows.Where(row => string.Equals(row.Group, "Diagnostics", StringComparison.OrdinalIgnoreCase)).ToArray();
                 if (diagnostics.Length > 0)
                 {
-                    GroupRow("Diagnostics", groupRow);
-                    foreach (var row in diagnostics) DrawField(draft, row, groupRow);
+                    GroupRow("Diagnostics", pageOffset);
+                    foreach (var row in diagnostics) DrawField(draft, row, pageOffset);
                 }
             }
             else foreach (var row in rows)
@@ -176,7 +176,7 @@ namespace TeleportEverything.ConfigurationUi
             {
                 // On the Creatures tab the reset row must follow the same page offset as the rows
                 // above it.
-                var resetOffset = _tab == "Creatures" ? groupRow + 8 : 0;
+                var resetOffset = _tab == "Creatures" ? pageOffset + 8 : 0;
                 ResetRow(UiText.Get("Reset section help"), Defaults, resetOffset);
                 _rows = 0;
             }
@@ -190,11 +190,11 @@ namespace TeleportEverything.ConfigurationUi
             // In compact mode the row is drawn inside a hover tip that shows the help, and
             // _content is restored afterwards.
             if (_compact) _content = BeginRowTip(y, UiText.Get("Reset defaults"), help);
-            Ellipsize(Label(_content, "Reset defaults", 16f, _compact ? y + 8 : y + 2, 610f, 30f, 20f));
-            if (!_compact) Label(_content, help, 16f, y + 33, 610f, 38f, 15f, false);
-            Button(_content, "Reset defaults", 640f, y + 16 + ControlDy, 435f, action);
+            Ellipsize(Label(_content, "Reset defaults", 16f, _compact ? y + 8 : y + 2, NameW, 30f, 20f));
+            if (!_compact) Label(_content, help, 16f, y + 33, NameW, 38f, 15f, false);
+            Button(_content, "Reset defaults", ControlX, y + 16 + ControlDy, ControlW, action);
             _content = owner;
-            _contentExtent = Math.Max(_contentExtent, (float)(y + RowStep + 12));
+            _contentExtent = Math.Max(_contentExtent, y + RowStep + 12);
         }
 
         private void ResetPortalSettings()
@@ -232,12 +232,12 @@ namespace TeleportEverything.ConfigurationUi
             {
                 // Disabling the whole mod greys out every YAML row but keeps their staged values.
                 if (d.Candidate.Cfg.TryGetValue("General/Enable Mod", out var enabled) && !bool.Parse(enabled)) { reason = "The module is disabled. Your values are retained."; return false; }
-                var slash = row.StableId.Split('.');
+                var parts = row.StableId.Split('.');
                 // For id "a.b.c" this checks "a.Enabled" and "a.b.Enabled". A flag that cannot be
                 // read or deserialized is ignored and does not disable the row.
-                for (int i = 1; i < slash.Length; i++)
+                for (int i = 1; i < parts.Length; i++)
                 {
-                    var sibling = string.Join(".", slash.Take(i)) + ".Enabled";
+                    var sibling = string.Join(".", parts.Take(i)) + ".Enabled";
                     if (sibling == row.StableId) continue;
                     try { if (!ModuleConfigProtocolV1.DeserializePayload<bool>(ConfigurationFields.Get(d.Candidate.Yaml, sibling))) { reason = UiText.Format("Disabled by {0}. Your saved value is retained.", sibling); return false; } }
                     catch { }

@@ -227,9 +227,9 @@ internal sealed partial class ConfigurationPanel : IDisposable
         var tip = Box(_window, "Action tip", new Color(0.015f, 0.015f, 0.015f, 0.93f));
         Place(tip, 0, 0, width, 88f);
         var heading  = Heading(tip, title, 12f, 8f, width - 24f, 22f, 17f);
-        // TabHeight is only an initial body height; the body and tip are resized once the text is
+        // 46 is only an initial body height; the body and tip are resized once the text is
         // measured.
-        var body     = Label(tip, text, 12f, 34f, width - 24f, TabHeight, 14f, false);
+        var body     = Label(tip, text, 12f, 34f, width - 24f, 46f, 14f, false);
         if (!StyleTip(tip.GetComponent<Image>(), heading, body))
         {
             heading.color = new Color(.98f, .96f, .90f);
@@ -237,9 +237,9 @@ internal sealed partial class ConfigurationPanel : IDisposable
         }
         var bodyH = Mathf.Max(20f, body.GetPreferredValues(body.text, width - 24f, float.PositiveInfinity).y);
         Place(body.rectTransform, 12f, 34f, width - 24f, bodyH + 2f);
-        // Final tip height is the measured body plus TabHeight, which leaves room for the heading
+        // Final tip height is the measured body plus 46, which leaves room for the heading
         // above the body.
-        Place(tip, 0, 0, width, bodyH + TabHeight);
+        Place(tip, 0, 0, width, bodyH + 46f);
         // No tip graphic receives raycasts, so a visible tip cannot take pointer events from the
         // control under it.
         foreach (var g in tip.GetComponentsInChildren<Graphic>(true)) g.raycastTarget = false;
@@ -288,7 +288,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
         Place(tip, 0, 0, 520f, 88f);
         var surface = tip.GetComponent<Image>();
         var heading = Heading(tip, title, 12f, 8f, 496f, 26f, 18f);
-        var body = Label(tip, help, 12f, 36f, 496f, TabHeight, 15f, false);
+        var body = Label(tip, help, 12f, 36f, 496f, 46f, 15f, false);
         if (!StyleTip(surface, heading, body))
         {
             if (_theme.LightSurface)
@@ -372,7 +372,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
             var heading = Heading(overview, title, 18f, 14f, 250f, 29f, title.Length > 24 ? 18 : 21);
             heading.textWrappingMode = TextWrappingModes.NoWrap;
             heading.overflowMode = TextOverflowModes.Ellipsis;
-            var state = Label(overview, installedText, 278f, 16f, TabTop, 26f, 12f, true);
+            var state = Label(overview, installedText, 278f, 16f, 96f, 26f, 12f, true);
             state.color = disabled ? _theme.StatusColor(StatusTone.Muted, overview)
                                    : installed ? _theme.StatusColor(StatusTone.Ok, overview)
                                                : _theme.StatusColor(StatusTone.Error, overview);
