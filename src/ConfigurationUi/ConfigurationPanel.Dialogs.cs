@@ -20,14 +20,14 @@ namespace TeleportEverything.ConfigurationUi
             if (IsTyping) EventSystem.current.SetSelectedGameObject(null);
     
             // Index 0 is Compact and index 1 is Expanded. Save maps 0 back to true.
-            var inactive = !_compactSetting.Value ? 1 : 0;
-            var inactiveOptions = new[] { UiText.Get("Compact"), UiText.Get("Expanded") };
+            var layout = !_compactSetting.Value ? 1 : 0;
+            var layoutOptions = new[] { UiText.Get("Compact"), UiText.Get("Expanded") };
 
 
             var rows = new (string, Action<RectTransform, float>)[]
             {
-               ("Layout", (pane, y) => Dropdown(pane, inactiveOptions, inactive, 208f, y, 324f, 42f,
-                                      i => inactive = i, true))
+               ("Layout", (pane, y) => Dropdown(pane, layoutOptions, layout, 208f, y, 324f, 42f,
+                                      i => layout = i, true))
             };
     
             const float RowHeight = 56f;
@@ -54,7 +54,7 @@ namespace TeleportEverything.ConfigurationUi
             NoWrapLabel(Button(dialog, "Save", bx, buttonY, bw,
                 () =>
                 {
-                   _compactSetting.Value = inactive == 0;
+                   _compactSetting.Value = layout == 0;
                    CloseModal();
                    _redraw = true;
                 }));

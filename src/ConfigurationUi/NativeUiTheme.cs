@@ -334,10 +334,10 @@ namespace TeleportEverything.ConfigurationUi
                 paperSprite = CreateProceduralPaper(out ownedPaperTexture);
             // A radius of 16 is half of 32. This makes the 64x32 track end in full semicircles and
             // the 32x32 knob a circle.
-            const int dialogRadius = 16;
-            var switchShape = CreateRoundedShape(64, 32, dialogRadius, out var ownedSwitchShapeTexture);
-            var switchKnob = CreateRoundedShape(32, 32, dialogRadius, out var ownedSwitchKnobTexture);
-            var refreshButton = FirstValid(inventory != null ? inventory.m_tabCraft : null,
+            const int switchRadius = 16;
+            var switchShape = CreateRoundedShape(64, 32, switchRadius, out var ownedSwitchShapeTexture);
+            var switchKnob = CreateRoundedShape(32, 32, switchRadius, out var ownedSwitchKnobTexture);
+            var nativeButton = FirstValid(inventory != null ? inventory.m_tabCraft : null,
                 inventory != null ? inventory.m_tabUpgrade : null,
                 inventory != null ? inventory.m_dropButton : null);
             var tabLook = TabLook.From(FirstValid(inventory != null ? inventory.m_tabCraft : null,
@@ -432,12 +432,11 @@ namespace TeleportEverything.ConfigurationUi
                 else if (parchmentSprite != null)
                     surfaceAppearance = new ImageAppearance(parchmentSprite, Color.white, Image.Type.Sliced);
             }
-            var refreshAppearance = cardAppearance;
-            var buttonAppearance = ButtonAppearance.From(refreshButton);
-            var refreshLabel = TextLook.From(refreshButton != null
-                ? refreshButton.GetComponentInChildren<TMP_Text>(true)
+            var buttonAppearance = ButtonAppearance.From(nativeButton);
+            var buttonLabel = TextLook.From(nativeButton != null
+                ? nativeButton.GetComponentInChildren<TMP_Text>(true)
                 : null);
-            float nativeRefreshHeight = NativeButtonHeight(refreshButton);
+            float nativeButtonHeight = NativeButtonHeight(nativeButton);
             var tipTopic = TextLook.From(FindTipText(tooltipPrefab, "Topic"));
             var tipText = TextLook.From(FindTipText(tooltipPrefab, "Text"));
             // Constructed paper is known to be light, so it counts as luma 1 without any GPU
@@ -459,7 +458,7 @@ namespace TeleportEverything.ConfigurationUi
                 + "; tabLine=" + (tabLine != null ? tabLine.name : "fallback")
                 + "; surfaceLuminance=" + cardLuma.ToString("0.00", CultureInfo.InvariantCulture)
                 + "; lightSurface=" + lightSurface
-                + "; button=" + (refreshButton != null ? refreshButton.name + ":" : "fallback:") + buttonAppearance.Background.Describe()
+                + "; button=" + (nativeButton != null ? nativeButton.name + ":" : "fallback:") + buttonAppearance.Background.Describe()
                 + "; input=" + (input != null ? input.name : "fallback")
                 + "; slider=" + (slider != null ? slider.name : "fallback")
                 + "; scrollbar=" + (scrollbar != null
@@ -471,10 +470,10 @@ namespace TeleportEverything.ConfigurationUi
                         + (tooltipBg != null ? ":" + tooltipBg.name + ":" + vanillaCardAppearance.Describe() : ":no background")
                         + "/" + tipTopic.Describe()
                     : "ControlTip fallback")
-                + "; cards=" + refreshAppearance.Describe()
+                + "; cards=" + cardAppearance.Describe()
                 + "; lightCard=" + lightCard
-                + "; buttonLabel=" + refreshLabel.Describe()
-                + "/h" + nativeRefreshHeight.ToString("0", CultureInfo.InvariantCulture);
+                + "; buttonLabel=" + buttonLabel.Describe()
+                + "/h" + nativeButtonHeight.ToString("0", CultureInfo.InvariantCulture);
             // These fields are assigned after the constructor returns, which is why they are not
             // readonly.
             return new NativeUiTheme(font, viking, invalidViking, summary, panelAppearance,
@@ -516,12 +515,12 @@ namespace TeleportEverything.ConfigurationUi
                 _tooltipPrefab = tooltipPrefab,
                 _tooltipBg = vanillaCardAppearance,
                 _hasTooltipBg = tooltipBg != null,
-                _card = refreshAppearance,
+                _card = cardAppearance,
                 LightCard = lightCard,
                 _tipTopic = tipTopic,
                 _tipText = tipText,
-                _buttonLabel = refreshLabel,
-                ButtonHeight = nativeRefreshHeight
+                _buttonLabel = buttonLabel,
+                ButtonHeight = nativeButtonHeight
             };
         }
         public bool LightCard { get; private set; }
@@ -661,8 +660,7 @@ namespace TeleportEverything.ConfigurationUi
             if (image != null)
             {
                 image.overrideSprite = null;
-                var tabAppearance = _button.Background;
-                tabAppearance.Apply(image);
+                _button.Background.Apply(image);
                 bool fallbackTabs = FallbackTabs;
                 bool decorated = !fallbackTabs && selected && ApplySelectedLook(image);
                 var outline = image.GetComponent<Outline>();
@@ -1588,8 +1586,8 @@ namespace TeleportEverything.ConfigurationUi
                     // already shows, that art would look identical to an unselected tab. It is
                     // dropped, so HasSelectedSprite turns false and the tab styling falls back to
                     // drawn looks.
-                    bool gameRedundant = tint.r > 0.9f && tint.g > 0.9f && tint.b > 0.9f;
-                    if (selected != null && gameRedundant
+                    bool nearWhiteTint = tint.r > 0.9f && tint.g > 0.9f && tint.b > 0.9f;
+                    if (selected != null && nearWhiteTint
                         && selected == (themed != null ? themed.sprite : null))
                         selected = null;
                     var type = selected != null && selected.border != Vector4.zero

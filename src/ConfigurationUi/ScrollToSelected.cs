@@ -14,13 +14,13 @@ internal sealed class ScrollToSelected : MonoBehaviour, ISelectHandler
         Vector3[] bounds = new Vector3[4];
         ((RectTransform)transform).GetWorldCorners(bounds);
         // Corner 0 is bottom-left and corner 1 is top-left, both converted into viewport space.
-        float topY = scroll.viewport.InverseTransformPoint(bounds[0]).y;
-        float bottomY = scroll.viewport.InverseTransformPoint(bounds[1]).y;
+        float bottomY = scroll.viewport.InverseTransformPoint(bounds[0]).y;
+        float topY = scroll.viewport.InverseTransformPoint(bounds[1]).y;
         // Positive when the element sits below the viewport. Example: viewport yMin -300 with the
         // element's lower edge at -340 gives +40, which scrolls content up by 40.
         float correction =
-            bottomY > scroll.viewport.rect.yMax ? scroll.viewport.rect.yMax - bottomY
-            : topY < scroll.viewport.rect.yMin ? scroll.viewport.rect.yMin - topY
+            topY > scroll.viewport.rect.yMax ? scroll.viewport.rect.yMax - topY
+            : bottomY < scroll.viewport.rect.yMin ? scroll.viewport.rect.yMin - bottomY
             : 0f;
         Vector2 position = scroll.content.anchoredPosition;
         position.y += correction;
