@@ -335,11 +335,11 @@ namespace TeleportEverything.ConfigurationUi
             // colour identical whether changed, unchanged, or temporarily
             // disabled; only the label count and the button remain to notify.
             button.transition = Selectable.Transition.ColorTint;
-            ColorBlock save = button.colors;
-            save.normalColor = Color.white; save.selectedColor = Color.white; save.disabledColor = Color.white;
-            Color highlighted = save.highlightedColor; highlighted.a = 1f; save.highlightedColor = highlighted;
-            Color pressed = save.pressedColor; pressed.a = 1f; save.pressedColor = pressed;
-            save.colorMultiplier = 1f; save.fadeDuration = 0f; button.colors = save;
+            ColorBlock colors = button.colors;
+            colors.normalColor = Color.white; colors.selectedColor = Color.white; colors.disabledColor = Color.white;
+            Color highlighted = colors.highlightedColor; highlighted.a = 1f; colors.highlightedColor = highlighted;
+            Color pressed = colors.pressedColor; pressed.a = 1f; colors.pressedColor = pressed;
+            colors.colorMultiplier = 1f; colors.fadeDuration = 0f; button.colors = colors;
             FieldState(button, enabled);
             if (button.targetGraphic is Image targetImage)
             {

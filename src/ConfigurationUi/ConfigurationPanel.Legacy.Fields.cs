@@ -146,7 +146,7 @@ namespace TeleportEverything.ConfigurationUi
                 bool value = row.StableId.StartsWith("cfg:")
                     ? bool.Parse(currentValue)
                     : ModuleConfigProtocolV1.DeserializePayload<bool>(currentValue);
-                var control = Toggle((Transform)_content, value ? "Enabled" : "Disabled", 725f, (float)(y + 16), 350f, value, selected =>
+                var control = Toggle(_content, value ? "Enabled" : "Disabled", 725f, y + 16, 350f, value, selected =>
                 {
                     Set(draft, row, selected.ToString());
                 }); control.gameObject.name = row.StableId; FieldState(control, editable);
@@ -199,10 +199,10 @@ namespace TeleportEverything.ConfigurationUi
             {
                 // Only the row currently being captured shows the prompt. Set key is disabled
                 // everywhere while any capture runs, so only one capture can be active at a time.
-                string listening = (_capturingDraft == draft && _capturingRow == row)
+                string displayShortcut = (_capturingDraft == draft && _capturingRow == row)
                     ? "Press a key…"
                     : ShortcutLabel(Scalar(currentValue));
-                Label(_content, listening, 725, y + 2, 350f, 28f, 17f, true);
+                Label(_content, displayShortcut, 725, y + 2, 350f, 28f, 17f, true);
                 var set = Button(_content, (_capturingDraft == draft && _capturingRow == row) ? "Listening…" : "Set key", 725f, y + 32f, 100f,
                     () => BeginHotkeyCapture(draft, row), editable && _capturingDraft == null, false, true);
                 set.gameObject.name = row.StableId + "/SetKey";
@@ -225,10 +225,9 @@ namespace TeleportEverything.ConfigurationUi
                     && row.Minimum >= float.MinValue && row.Maximum <= float.MaxValue
                     && double.TryParse(Scalar(currentValue), NumberStyles.Float, CultureInfo.InvariantCulture, out double converted) && !double.IsNaN(converted) && !double.IsInfinity(converted))
                 {
-                    var field = input.transform;
                     // The text box shrinks to the right-hand side so the slider can take the left
                     // part of the control column.
-                    Place((RectTransform)field, 972f, y + 14, 103f, 46f);
+                    Place((RectTransform)input.transform, 972f, y + 14, 103f, 46f);
                     // Invariant culture keeps the decimal separator as '.' whatever the player's
                     // locale is.
                     var slider = NumberSlider(_content, 725f, y + 18f, 232f, (float)row.Minimum.Value, (float)row.Maximum.Value, (float)converted, newValue => Set(draft, row, newValue.ToString(CultureInfo.InvariantCulture)));
@@ -585,7 +584,7 @@ namespace TeleportEverything.ConfigurationUi
             float y = 4f;
             // This stays true only if every row was compared. It is passed as the enabled flag of
             // Keep my draft, so a failed row disables that button.
-            bool unavailable = true;
+            bool complete = true;
             Label(content, UiText.Get("Review the current settings and your draft. Choose Keep my draft to continue; saving still requires Save module or Save All."), 5f, y, 625f, 50f, 15f, true);
             y += 56f;
             foreach (ConfigurationDescriptor descriptor in draft.ExternalView.Descriptors)
@@ -614,10 +613,10 @@ namespace TeleportEverything.ConfigurationUi
                 }
                 catch
                 {
-                    unavailable = false;
+                    complete = false;
                 }
             }
-            if (!unavailable)
+            if (!complete)
             {
                 Label(content, UiText.Get("Some current settings could not be compared. Keep the draft blocked and try Compare changes again."), 5f, y, 625f, 48f, 15f, true);
                 y += 54f;
@@ -639,7 +638,7 @@ namespace TeleportEverything.ConfigurationUi
                 CloseModal();
                 _message = UiText.Get("Current settings reviewed. Your draft is kept; choose Save module or Save All to apply it.");
                 _redraw = true;
-            }, unavailable, false, true);
+            }, complete, false, true);
         }
 
         private static string CandidateValue(ModuleConfigurationCandidate candidate,

@@ -171,9 +171,8 @@ namespace TeleportEverything.ConfigurationUi
             }
             foreach (string warning in warnings)
             {
-                UnityEngine.UI.Graphic label = Label(card, warning, 18, y, 609, 200, 16, true);
-                label.color = new UnityEngine.Color(.72f, .18f, .12f);
-                TMPro.TMP_Text warningLabel = (TMPro.TMP_Text)label;
+                TMPro.TMP_Text warningLabel = Label(card, warning, 18, y, 609, 200, 16, true);
+                warningLabel.color = new UnityEngine.Color(.72f, .18f, .12f);
                 // Force a mesh update so preferredHeight reflects this text before the label is
                 // resized.
                 warningLabel.ForceMeshUpdate();

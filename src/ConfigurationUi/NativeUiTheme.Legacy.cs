@@ -317,17 +317,17 @@ namespace TeleportEverything.ConfigurationUi
                     outline.effectDistance = new Vector2(1.5f, 1.5f);
                 }
             }
-            ColorBlock normal = ColorBlock.defaultColorBlock;
-            normal.normalColor = selected ? new Color(1f, 0.78f, 0.52f, 1f) : Color.white;
+            ColorBlock colors = ColorBlock.defaultColorBlock;
+            colors.normalColor = selected ? new Color(1f, 0.78f, 0.52f, 1f) : Color.white;
             // Channels above 1 brighten the graphic through tinting, since ColorTint multiplies
             // the image colour.
-            normal.highlightedColor = selected ? new Color(1f, 0.87f, 0.68f, 1f) : new Color(1.12f, 1.06f, 0.94f, 1f);
-            normal.pressedColor = new Color(0.78f, 0.61f, 0.43f, 1f);
-            normal.selectedColor = selected ? new Color(1f, 0.87f, 0.68f, 1f) : new Color(1.08f, 1.02f, 0.91f, 1f);
-            normal.disabledColor = new Color(0.55f, 0.55f, 0.55f, 0.72f);
-            normal.fadeDuration = 0.12f;
+            colors.highlightedColor = selected ? new Color(1f, 0.87f, 0.68f, 1f) : new Color(1.12f, 1.06f, 0.94f, 1f);
+            colors.pressedColor = new Color(0.78f, 0.61f, 0.43f, 1f);
+            colors.selectedColor = selected ? new Color(1f, 0.87f, 0.68f, 1f) : new Color(1.08f, 1.02f, 0.91f, 1f);
+            colors.disabledColor = new Color(0.55f, 0.55f, 0.55f, 0.72f);
+            colors.fadeDuration = 0.12f;
             button.transition = Selectable.Transition.ColorTint;
-            button.colors = normal;
+            button.colors = colors;
             button.spriteState = default;
             // Automatic navigation replaces whatever explicit links the button carried.
             button.navigation = new Navigation { mode = Navigation.Mode.Automatic };
