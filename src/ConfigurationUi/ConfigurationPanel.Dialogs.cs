@@ -184,10 +184,9 @@ namespace TeleportEverything.ConfigurationUi
             int y = 0;
             foreach (string option in options)
             {
-                string local = option;
                 // The modal is closed before set runs, so a set that opens another modal is not
                 // closed straight afterwards.
-                Button(page, option, 4f, y, 625f, () => { CloseModal(); set(local); }, true, option == selected, false);
+                Button(page, option, 4f, y, 625f, () => { CloseModal(); set(option); }, true, option == selected, false);
                 y += 50;
             }
             if (y == 0) Label(page, UiText.Get("No choices are available for this setting."), 8f, 8f, 615f, 48f, 16f);
@@ -248,9 +247,9 @@ namespace TeleportEverything.ConfigurationUi
                         .Where(id => search.Length == 0 || id.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)
                         .OrderBy(id => id, StringComparer.OrdinalIgnoreCase).ToList();
                 int y = 0;
-                foreach (var row in rows)
+                foreach (var id in rows)
                 {
-                    string id = row; bool pass = values.Contains(id, StringComparer.OrdinalIgnoreCase);
+                    bool pass = values.Contains(id, StringComparer.OrdinalIgnoreCase);
                     NoWrapLabel(Button(list, (pass ? "• " : "") + id + (pass ? " ✓" : ""), 10f, y, 615f, () => { if (pass) values.RemoveAll(value => string.Equals(value, id, StringComparison.OrdinalIgnoreCase)); else values.Add(id); refresh(); }, true, pass, false, true));
                     y += 50;
                 }

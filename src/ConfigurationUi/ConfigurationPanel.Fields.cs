@@ -180,7 +180,7 @@ internal sealed partial class ConfigurationPanel : IDisposable
             if (sliderRow)
             {
                 if (_compact) Place((RectTransform)rowInput.transform, 950f, controlY, 125f, 42f);
-                else Place((RectTransform)rowInput.transform, 950f, controlY - 2, 125f, TabHeight);
+                else Place((RectTransform)rowInput.transform, 950f, controlY - 2, 125f, 46f);
                 // Round to the nearest step, then clamp. With a step of 0.05, the value 0.37
                 // becomes 7 steps, which is 0.35.
                 float last = Mathf.Clamp(Mathf.Round((float)rowRawValue / rowStep) * rowStep, rowMin, rowMax);

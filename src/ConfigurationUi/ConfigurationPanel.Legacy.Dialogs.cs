@@ -134,10 +134,8 @@ namespace TeleportEverything.ConfigurationUi
             }
             var list = Scroll(modal, 20, top, 660, height);
             int y = 0;
-            foreach (string value in options)
+            foreach (string item in options)
             {
-                // The loop value is copied, so each button's callback keeps its own option.
-                string item = value;
                 Button(list, item, 4, y, 625, () => { CloseModal(); set(item); }, selected: item == selected, localize: false);
                 y += 50;
             }

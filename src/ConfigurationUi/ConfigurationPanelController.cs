@@ -1,5 +1,0 @@
-using System;
-namespace TeleportEverything.ConfigurationUi;
-internal sealed partial class ConfigurationPanel : IDisposable
-{
-}
