@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TeleportEverything.Tests
 {
-    /// <summary>Jobs 1–5: loading, and the four portal patches as the host's world runs them.</summary>
+    /// <summary>Loading, and the four portal patches as the host's world runs them.</summary>
     public sealed class PortalPatchTests
     {
         private const string Guid = "branomex.TeleportEverything";

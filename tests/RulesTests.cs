@@ -9,7 +9,7 @@ using P = Branomex.Shared.ConfigurationUi.ModuleConfigProtocolV1;
 
 namespace TeleportEverything.Tests
 {
-    /// <summary>The rules that jobs 8–12 rest on: draft equality, owner reads, the protocol and saving.</summary>
+    /// <summary>The rules that the module pages rest on: draft equality, owner reads, the protocol and saving.</summary>
     public sealed class RulesTests
     {
         [Theory]

@@ -5,8 +5,8 @@ using Xunit;
 
 namespace TeleportEverything.Tests
 {
-    /// <summary>Jobs 6, 7 and 13–16: the panel's own jobs, typed into the host as a user would.</summary>
-    public sealed class PanelJobsTests
+    /// <summary>The welcome message, opening and closing, the Portal tab and the panel's other own work, typed into the host as a user would.</summary>
+    public sealed class PanelTests
     {
         private const string Guid = "branomex.TeleportEverything";
         private const string Hotkey = "keys LeftShift+UpArrow";
@@ -143,7 +143,7 @@ namespace TeleportEverything.Tests
             Assert.Contains("[Konfiguration öffnen]", host.Run("word te_ui_open_configuration Konfiguration öffnen", "cm"));
         }
 
-        // Fault paths the jobs rest on.
+        // Fault paths the panel rests on.
 
         [Fact]
         public void ExceptionInPanelDisablesItForTheSessionAndFreesInputWhilePortalsWork()

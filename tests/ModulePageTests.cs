@@ -5,8 +5,8 @@ using Xunit;
 
 namespace TeleportEverything.Tests
 {
-    /// <summary>Jobs 8–12: the sibling modules' pages, typed into the host as a user would.</summary>
-    public sealed class ModuleJobsTests
+    /// <summary>The sibling modules' pages, typed into the host as a user would.</summary>
+    public sealed class ModulePageTests
     {
         private static readonly string[] Open = { "frames 20", "click OK", "keys LeftShift+UpArrow" };
         private static readonly string[] ServerRead = { "click Server Settings", "frames 2", "wait 0.3", "frames 2" };
