@@ -504,13 +504,13 @@ namespace TeleportEverything.ConfigurationUi
             // 286, so each gets 38 more, 128 px, for 400 in total.
             float scale = total > width ? (width - 8f * (options.Count - 1)) / (total - 8f * (options.Count - 1)) : 1f;
             float extra = total < width ? (width - total) / options.Count : 0f;
-            float xx = x;
+            float buttonX = x;
             for (int index = 0; index < options.Count; index++)
             {
                 var value = options[index]; bool buttonSelected = string.Equals(value, selected, StringComparison.OrdinalIgnoreCase);
-                var button = buttons[index]; float width2 = widths[index] * scale + extra; Place((RectTransform)button.transform, xx, y, width2, 42f); xx += width2 + 8f;
+                var button = buttons[index]; float buttonWidth = widths[index] * scale + extra; Place((RectTransform)button.transform, buttonX, y, buttonWidth, 42f); buttonX += buttonWidth + 8f;
                 var buttonLabel = button.GetComponentInChildren<TMP_Text>(true);
-                if (buttonLabel != null) { Place((RectTransform)buttonLabel.transform, 8f, 2f, width2 - 16f, 38f); buttonLabel.textWrappingMode = TextWrappingModes.NoWrap; buttonLabel.overflowMode = TextOverflowModes.Ellipsis; }
+                if (buttonLabel != null) { Place((RectTransform)buttonLabel.transform, 8f, 2f, buttonWidth - 16f, 38f); buttonLabel.textWrappingMode = TextWrappingModes.NoWrap; buttonLabel.overflowMode = TextOverflowModes.Ellipsis; }
                 if (buttonSelected) _theme.StyleTab(button, true); else _theme.StyleButton(button, false, true); button.gameObject.name = stableId + "/" + value;
             }
         }

@@ -197,7 +197,7 @@ namespace TeleportEverything.ConfigurationUi
                     // Toggling an item clears inherit, because any explicit choice replaces the
                     // inherited list. Added items are kept sorted, and removal matches, without
                     // regard to case.
-                    Button(content, item + (values.Contains(item, StringComparer.OrdinalIgnoreCase) ? " ✓" : ""), 4, y, 600, () => { values = values.Contains(item, StringComparer.OrdinalIgnoreCase) ? values.Where(value2 => !string.Equals(value2, item, StringComparison.OrdinalIgnoreCase)).ToList() : values.Append(item).OrderBy(value2 => value2, StringComparer.OrdinalIgnoreCase).ToList(); inherit = false; refresh(); }); y += 50; shown++;
+                    Button(content, item + (values.Contains(item, StringComparer.OrdinalIgnoreCase) ? " ✓" : ""), 4, y, 600, () => { values = values.Contains(item, StringComparer.OrdinalIgnoreCase) ? values.Where(picked => !string.Equals(picked, item, StringComparison.OrdinalIgnoreCase)).ToList() : values.Append(item).OrderBy(picked => picked, StringComparer.OrdinalIgnoreCase).ToList(); inherit = false; refresh(); }); y += 50; shown++;
                 }
                 if (shown == 0) Label(content, search.Trim().Length > 0 ? UiText.Get("No matching prefabs") : title.StartsWith("Source ") ? UiText.Get("No portal links found") : UiText.Get("Search creature prefabs or add a custom pattern"), 8, 8, 620, 36);
                 count.text = string.Format(UiText.Get("{0} selected"), values.Count);

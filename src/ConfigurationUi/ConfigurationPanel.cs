@@ -149,11 +149,11 @@ namespace TeleportEverything.ConfigurationUi
             _canvas.AddComponent<Canvas>();
             _canvas.AddComponent<CanvasScaler>();
             _canvas.AddComponent<GraphicRaycaster>(); UnityEngine.Object.DontDestroyOnLoad(_canvas);
-            Canvas pc = _canvas.GetComponent<Canvas>(); pc.renderMode = RenderMode.ScreenSpaceOverlay; pc.sortingOrder = 29990;
+            Canvas panelCanvas = _canvas.GetComponent<Canvas>(); panelCanvas.renderMode = RenderMode.ScreenSpaceOverlay; panelCanvas.sortingOrder = 29990;
             Canvas parentCanvas = InventoryGui.instance == null || InventoryGui.instance.m_inventoryRoot == null ? null : InventoryGui.instance.m_inventoryRoot.GetComponentInParent<Canvas>();
             // Uses the inventory canvas's sorting layer, so the sort order is compared within that
             // layer.
-            if (parentCanvas != null) pc.sortingLayerID = parentCanvas.sortingLayerID;
+            if (parentCanvas != null) panelCanvas.sortingLayerID = parentCanvas.sortingLayerID;
             // Scales against a 1920x1080 reference, weighting width and height equally.
             CanvasScaler scaler = _canvas.GetComponent<CanvasScaler>(); scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize; scaler.referenceResolution = new Vector2(1920, 1080); scaler.matchWidthOrHeight = .5f;
             RectTransform shade = Box(_canvas.transform, "Shade", new Color(0, 0, 0, .42f)); Stretch(shade);
